@@ -1,0 +1,23 @@
+namespace UI
+{
+    using Manager;
+    using UI;
+    using UnityEngine;
+
+    public class NotEnoughLandPopup : Popup
+    {
+        /// <summary>
+        /// Plays tap feedback before closing.
+        /// </summary>
+        public void CloseButtonOn()
+        { 
+            SettingsPopup.TapTicios();
+            GameController.instance.ClosePopup(this);
+        }
+
+        public void OpenButtonOn()
+        {
+            GameController.instance.OpenPopup(this);
+        }
+    }
+}
