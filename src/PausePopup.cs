@@ -1,5 +1,5 @@
 using MiniGame;
-using Timer.UnityTimer;
+using Timer;
 using UI;
 using Manager;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using Assets.SimpleAndroidNotifications;
 using DG.Tweening;
 using UI;
-using UI.Error;
 using UnityEngine;
 using UnityEngine.UI;
 using NotificationManager = Assets.SimpleAndroidNotifications.NotificationManager;

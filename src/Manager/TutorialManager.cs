@@ -312,6 +312,10 @@ namespace Manager
             isTutorialMode = true;
             this.index = index;
             this.tutorialObject = tutorialObject;
+            gameObject.SetActive(true);
+            SetText();
+            SetTextYellow();
+            SetTextWhite();
 
             // The yellow banner is off by default and only steps 8 and 9 turn it back on.
             TutorialBannerYellow.gameObject.SetActive(false);

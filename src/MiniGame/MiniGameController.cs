@@ -490,7 +490,7 @@ namespace MiniGame
 
         #region Animations
 
-        public void ShowHummerAnimation(MiniFrame frame, Action action)
+        public void ShowHummerAnimation(MiniFrame frame, Action action = null)
         {
 	        if (!_isHummerAnimating)
 	        {

@@ -9,7 +9,6 @@ using Sequence = DG.Tweening.Sequence;
 using Spine;
 using DG.Tweening;
 using I2.Loc;
-using Protection;
 
 namespace UI
 {

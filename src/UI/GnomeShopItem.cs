@@ -203,7 +203,7 @@ namespace UI
                     }
                     SetBuyButtonText(decimal.Parse(shopGnomeCosts[key]));
                     CheckToEnableBuyButton();
-                    GameController.instance.packageGenerator.CreatePackage(Items.PackageType.CHEST, this.level);
+                    GameController.instance.packageGenerator.CreatePackage(Items.PackageType.CHEST, this.level, -1);
                     DataManager.instance.UpdateAchievementProgress(AchievementId.GnomeBought, 1);
                     GameController.instance.Market.BoughtSomething = true;
                 }

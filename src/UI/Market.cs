@@ -1,9 +1,10 @@
+using System;
+using System.Collections.Generic;
+
 namespace UI
 {
-    using System;
-    using System.Collections.Generic;
     using Manager;
-    using Timer.UnityTimer;
+    using Timer;
     using UnityEngine;
     using UnityEngine.Networking;
     using UnityEngine.UI;

@@ -1,0 +1,40 @@
+using UnityEngine;
+
+namespace Manager
+{
+    /// <summary>
+    /// Values under A/B test: how many popup closes between interstitials, how long a popup must
+    /// stay open before its close may show one, and which subscription popup layout to show.
+    /// </summary>
+    [System.Serializable]
+    public class ABTestingData
+    {
+        public int InterstitialAdsPopupCloseCount = 3;
+        public float InterstitialAdsStayOnPopupTime = 5f;
+        public int SubscriptionPopupVersion = 1;
+    }
+
+    public class ABTesting : MonoBehaviour
+    {
+        public ABTestingData DefaultTestingData = new ABTestingData();
+        public ABTestingData CurrentTestingData;
+
+        public void Init()
+        {
+            Load();
+        }
+
+        /// <summary>
+        /// Takes the test values kept in PlayerPrefs, or the defaults.
+        /// </summary>
+        public void Load()
+        {
+            CurrentTestingData = new ABTestingData
+            {
+                InterstitialAdsPopupCloseCount = PlayerPrefs.GetInt("InterstitialAdsPopupCloseCount", DefaultTestingData.InterstitialAdsPopupCloseCount),
+                InterstitialAdsStayOnPopupTime = PlayerPrefs.GetFloat("InterstitialAdsStayOnPopupTime", DefaultTestingData.InterstitialAdsStayOnPopupTime),
+                SubscriptionPopupVersion = PlayerPrefs.GetInt("SubscriptionPopupVersion", DefaultTestingData.SubscriptionPopupVersion)
+            };
+        }
+    }
+}
