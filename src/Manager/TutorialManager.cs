@@ -709,11 +709,13 @@ namespace Manager
 
                 case 5:
                     ShowHandTweenStatic();
+                    HideHandAnimation();
                     break;
 
                 case 6:
                     GameController.instance.packageGenerator.CheckToGenerate();//спауним экипировку
                     ShowYellowArrowAnimation(uiMasks[6], 1.5f, new Vector2(0f, 350f), true);
+                    HideHandAnimation();
                     break;
 
                 case 7:
@@ -729,6 +731,7 @@ namespace Manager
 
                 default:
                     GameController.instance.packageGenerator.CheckToGenerate();
+                    HideHandAnimation();
                     break;
             }
         }
