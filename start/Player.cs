@@ -22,6 +22,8 @@ namespace Start
         public const int Fps = 60;
         static readonly Assembly Game = typeof(GameController).Assembly;
         static Dictionary<FieldInfo, object> statics;
+        /// <summary>Simulated seconds from launch until the main scene was up.</summary>
+        public static float MainLoadedAfter;
 
         /// <summary>Starts the game on the data folder, as a phone launching it: runs loading until main is up.</summary>
         public static void Boot(string dataDir)
@@ -34,7 +36,8 @@ namespace Start
             Scenes.Register();
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             Engine.Run(() => SceneManager.LoadFirst("loading"));
-            for (int i = 0; i < 10 * Fps && !(SceneManager.GetActiveScene().name == "main" && GameController.instance != null); i++) Frame();
+            for (int i = 0; i < 10 * Fps && SceneManager.GetActiveScene().name != "main"; i++) Frame();
+            MainLoadedAfter = Time.time;
             Wait(0.5f);
         }
 

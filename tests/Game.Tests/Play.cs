@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Start;
 using Xunit;
 
@@ -25,14 +26,35 @@ namespace Game.Tests
             return last;
         }
 
-        /// <summary>A first launch past the consent popup and the opening tutorial, with two gnomes merged.</summary>
+        /// <summary>A first launch past the consent popup and the opening tutorial (steps 0-4): a level-2 gnome on frame 1.</summary>
         public static string PastTutorialStart()
         {
             var dir = NewPhone();
             Run("click GDPRPopup.Accept", "wait 1", "click TutorialManager.NextButtonCall", "wait 2",
                 "tap frame:0", "wait 2", "tap frame:1", "wait 2", "drag frame:0 frame:1", "wait 2",
-                "click UnlockGnomePopup.CloseButtonOn", "wait 2");
+                "click UnlockGnomePopup.CloseButtonOn", "wait 2", "click TutorialManager.TapOnBarrel", "wait 1");
             return dir;
+        }
+
+        /// <summary>The board line of the screen.</summary>
+        public static string Board() => Regex.Match(Player.Show(), "board: (.*)").Groups[1].Value;
+
+        public static UserData Data => Manager.DataManager.instance.userData;
+
+        /// <summary>The phone's clock moves on between two runs: the saved time is set back by that many seconds.</summary>
+        public static void AwayFor(int seconds)
+        {
+            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            var bytes = Convert.FromBase64String(UnityEngine.PlayerPrefs.GetString("UserData"));
+            UserData data;
+            using (var ms = new MemoryStream(bytes)) data = (UserData)formatter.Deserialize(ms);
+            data.saveTime = DateTime.Now.AddSeconds(-seconds).ToBinary().ToString();
+            using (var ms = new MemoryStream())
+            {
+                formatter.Serialize(ms, data);
+                UnityEngine.PlayerPrefs.SetString("UserData", Convert.ToBase64String(ms.ToArray()));
+            }
+            UnityEngine.PlayerPrefs.Save();
         }
     }
 }
