@@ -308,7 +308,12 @@ namespace Start
         {
             var w = new Wiring("claw");
             var canvas = MakeCanvas(w, "ClawCanvas");
-            w.Add<ClawVendingMachineController>(Wiring.Node("ClawVendingMachineController", canvas.transform));
+            var claw = w.Add<ClawVendingMachineController>(Wiring.Node("ClawVendingMachineController", canvas.transform));
+            claw.SceneCamera = MakeCamera(w, 9.7f);
+            claw.SceneCamera.tag = "Untagged";
+            claw.ClawPositions = new[] { 0, 300, 600 };
+            claw.ClawBottomSprits = Enumerable.Range(0, 3).Select(i => Blank("Capsule" + i)).ToArray();
+            claw.ClawBottomImages = Enumerable.Range(0, 3).Select(i => Wiring.Make<Image>("CapsuleBottom", Wiring.Node("Capsule" + i, claw.transform).transform)).ToArray();
             w.Fill();
         }
     }

@@ -118,6 +118,9 @@ namespace Start
                 if (type.IsAbstract) return null;
                 var go = Node(name, parent, IsUi(type) || typeof(UI.Popup).IsAssignableFrom(type));
                 var comp = go.AddComponent(type);
+                if (comp is Selectable selectable) selectable.targetGraphic = go.AddComponent<Image>();
+                if (comp is Spine.Components.SkeletonRenderer skeleton) skeleton.skeletonDataAsset = new Spine.Asset_Types.SkeletonDataAsset { name = name };
+                if (comp is Spine.Modules.SkeletonGraphic.SkeletonGraphic graphic) graphic.skeletonDataAsset = new Spine.Asset_Types.SkeletonDataAsset { name = name };
                 if (type.Assembly == GameAssembly)
                 {
                     if (!prefab) shared[type] = comp;

@@ -314,8 +314,9 @@ namespace UnityEngine
             Time.unscaledDeltaTime = dt;
             Time.deltaTime = dt * Time.timeScale;
             Time.time += Time.deltaTime;
-            foreach (var a in EarlyTickers.ToList()) a();
+            var early = EarlyTickers.ToList();
             EarlyTickers.Clear();
+            foreach (var a in early) a();
             Input.BeginFrame();
 
             // Start, before the first Update of each behaviour

@@ -22,7 +22,9 @@ namespace Game.Tests
         public static string Run(params string[] lines)
         {
             string last = "";
+            int logged = UnityEngine.Debug.Exceptions.Count;
             foreach (var l in lines) last = Player.Execute(l);
+            Assert.True(UnityEngine.Debug.Exceptions.Count == logged, string.Join("\n", UnityEngine.Debug.Exceptions.GetRange(logged, UnityEngine.Debug.Exceptions.Count - logged)));
             return last;
         }
 
