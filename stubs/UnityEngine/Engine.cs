@@ -34,6 +34,7 @@ namespace UnityEngine
             LateTickers.Clear(); EarlyTickers.Clear();
             SceneManager.Reset();
             Time.time = 0; FrameCount = 0; building = 0;
+            Random.Generator = new System.Random(1);
             CurrentScene = new Scene("", 0);
         }
 

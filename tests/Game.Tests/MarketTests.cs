@@ -102,12 +102,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GiftsFromMergesComeOnceTheGiftBudgetAllowsAndACameraOnANearlyFullBoard()
+        public void FromGnomeLevelFiveAMergeMakesTheNextBarrelDropAGiftOrJoystick()
         {
-            PastShopTutorial();
-            Engine.Run(() => GameController.instance.packageGenerator.PrepareGift(3));
-            Play.Run("wait 12");
-            Assert.Matches("(gift|joystick) 3", Play.Board());
+            var dir = Play.PastTutorialStart();
+            Play.Data.unlockLevel = 5;
+            Play.Run("wait 1", "quit");
+            Player.Boot(dir);
+            Play.Run("wait 11", "tap frame:0", "wait 11", "tap frame:2", "drag frame:0 frame:2");
+            Assert.True(GameController.instance.packageGenerator.IsGiftReady);
+            Play.Run("wait 11");
+            Assert.Matches("0:(gift|joystick) [0-9]", Play.Board());
         }
 
         [Fact]
