@@ -130,7 +130,8 @@ namespace Start
             if (m == null) return $"no method {typeName}.{method}";
             var ps = m.GetParameters();
             var args = ps.Select((p, i) => i == 0 && arg != null ? Convert(arg, p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null).ToArray();
-            m.Invoke(m.IsStatic ? null : list[index], args);
+            try { m.Invoke(m.IsStatic ? null : list[index], args); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
             return "";
         }
 

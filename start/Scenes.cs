@@ -129,6 +129,7 @@ namespace Start
             w.Add<AnalyticsTracker>(new GameObject("AnalyticsTracker"));
             w.Add<Purchaser>(new GameObject("Purchaser"));
             w.Add<ShareManager>(new GameObject("ShareManager"));
+            w.Add<MiniGameLivesManager>(new GameObject("MiniGameLivesManager"));
 
             Board(w);
             Factory(w);
@@ -139,13 +140,7 @@ namespace Start
 
             w.Fill();
             SettingsLanguages(gc);
-            var pu = gc.PlatformUnlocPopup;
-            pu.ProgressSliders = Many<Slider>(3, pu.transform, "ProgressSlider");
-            pu.LevelsTextList = Many<Text>(4, pu.transform, "LevelText");
         }
-
-        static T[] Many<T>(int n, Transform parent, string name) where T : Component =>
-            Enumerable.Range(0, n).Select(i => Wiring.Make<T>(name + i, parent)).ToArray();
 
         static void Board(Wiring w)
         {

@@ -25,6 +25,19 @@ namespace Start
             typeof(UI.GnomeShopItem), typeof(UI.GnomBookItem), typeof(UI.AchievementItem), typeof(LanguageButtonItem), typeof(GnomeMiniSliderItem)
         };
 
+        /// <summary>How many entries the scene gives these lists and arrays (the rest start empty).</summary>
+        static readonly Dictionary<string, int> Sizes = new Dictionary<string, int>
+        {
+            ["AchievementItem.stars"] = 3, ["AchievementItem.cupSprites"] = 4, ["ScoreController.StarImages"] = 3,
+            ["GnomeGenerator.GnomeDatas"] = 3, ["GnomeGenerator.HumsterDatas"] = 3, ["ResultsPopup.StarsRectTransform"] = 3,
+            ["ResultsPopup.StarSprites"] = 2, ["FutureBanners.BannerIconSprites"] = 16, ["SubscriptionPopup.BottomButtonSprite"] = 2,
+            ["GnomeMiniSliderItem.StarImages"] = 3, ["GnomeMiniSliderItem.StarSprites"] = 2,
+            ["PlatformUnlocPopup.ProgressSliders"] = 3, ["PlatformUnlocPopup.LevelsTextList"] = 4
+        };
+
+        /// <summary>Fields whose object sits in a box of its own, which the scripts show and hide through its parent.</summary>
+        static readonly HashSet<string> Boxed = new HashSet<string> { "GnomBookItem.CurernLevelText" };
+
         readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
         readonly Queue<Component> pending = new Queue<Component>();
         readonly HashSet<Component> filled = new HashSet<Component>();
@@ -89,12 +102,25 @@ namespace Start
                     if (typeof(Delegate).IsAssignableFrom(type)) continue;
                     if (typeof(UnityEngine.Object).IsAssignableFrom(type))
                     {
-                        if (ReferenceEquals(value, null)) f.SetValue(c, Create(type, f.Name, c));
+                        if (ReferenceEquals(value, null))
+                            f.SetValue(c, Create(type, f.Name, Boxed.Contains(t.Name + "." + f.Name) ? Node(f.Name + "Box", c.transform).transform : c));
                     }
                     else if (value != null) continue;
                     else if (type == typeof(string)) f.SetValue(c, "");
-                    else if (type.IsArray) f.SetValue(c, Array.CreateInstance(type.GetElementType(), 0));
-                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(type));
+                    else if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        var element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                        Sizes.TryGetValue(t.Name + "." + f.Name, out int n);
+                        var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+                        for (int i = 0; i < n; i++) list.Add(Create(element, f.Name + i, c));
+                        if (type.IsArray)
+                        {
+                            var array = Array.CreateInstance(element, n);
+                            list.CopyTo(array, 0);
+                            f.SetValue(c, array);
+                        }
+                        else f.SetValue(c, list);
+                    }
                     else if (type.IsClass && type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null) f.SetValue(c, Activator.CreateInstance(type));
                 }
         }
@@ -109,8 +135,13 @@ namespace Start
                 if (!prefab && Inactive.IsMatch(name)) go.SetActive(false);
                 return go;
             }
-            if (type == typeof(Transform) || type == typeof(RectTransform))
-                return Node(name, parent, type == typeof(RectTransform)).transform;
+            if (type == typeof(Transform)) return Node(name, parent).transform;
+            if (type == typeof(RectTransform))
+            {
+                var image = Node(name, parent, true).AddComponent<Image>();
+                if (!prefab && Inactive.IsMatch(name)) image.gameObject.SetActive(false);
+                return image.transform;
+            }
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (!prefab && shared.TryGetValue(type, out var existing)) return existing;

@@ -1846,6 +1846,7 @@ namespace Manager
             if (nextMiniGameLevel + 1 > MiniGameUnlockLevel)
             {
                 this.MiniGameSlider.OpenButtonOn();
+                EventManager.FireEvent(EventManager.MINI_GAME, true);
             }
             else
             {

@@ -33,9 +33,12 @@ namespace UnityEngine
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
             if (go == null) return;
-            var root = go.transform;
-            while (root.parent != null) root = root.parent;
-            root.gameObject.SetScene(Engine.DontDestroyScene);
+            if (go.transform.parent != null)
+            {
+                Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+                return;
+            }
+            go.SetScene(Engine.DontDestroyScene);
         }
         public static T Instantiate<T>(T original) where T : Object => Engine.Instantiate(original, null, true);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Instantiate(original, parent, false);
