@@ -289,13 +289,64 @@ namespace Start
             var canvas = MakeCanvas(w);
             w.Add<EventSystem>(new GameObject("EventSystem"));
             w.Add<AnalyticsTracker>(new GameObject("AnalyticsTracker"));
-            var mc = w.Add<MiniGameController>(Wiring.Node("MiniGameController", canvas.transform));
+            var mc = w.Add<MiniGameController>(new GameObject("MiniGameController"));
+            mc.transform.position = new Vector3(0, 0, 5);
+            mc.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(100, 100);
             mc.MainCamera = camera;
-            mc.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(1000, 1000);
             mc.UiCanvas = canvas.gameObject;
+            mc.MiniCanvasScaler = canvas.GetComponent<CanvasScaler>();
+            mc.TouchBlocker = Wiring.Node("TouchBlocker", null).AddComponent<BoxCollider2D>();
+            mc.TouchBlocker.size = new Vector2(100, 100);
+            mc.TouchBlocker.transform.position = new Vector3(0, 0, -20);
+            mc.TouchBlocker.gameObject.SetActive(false);
+            mc.BgColorBlackColor = gcBlack;
+            mc.BgColorWhiteColor = gcWhite;
+            var count = w.Add<OneTwoThree>(Wiring.Node("OneTwoThree", canvas.transform));
+            mc.OneTwoThree = count.gameObject;
+            mc.PausePopup = Wiring.Make<PausePopup>("PausePopup", canvas.transform);
+            mc.ResultsPopup = Wiring.Make<ResultsPopup>("ResultsPopup", canvas.transform);
+            w.Share(mc.PausePopup);
+            w.Share(mc.ResultsPopup);
+            mc.PausePopup.gameObject.SetActive(false);
+            mc.ResultsPopup.gameObject.SetActive(false);
+
+            w.Add<MiniGameSettings>(Wiring.Node("MiniGameSettings", canvas.transform));
+
             var frames = w.Add<MiniFrameManager>(new GameObject("MiniFrameManager"));
+            float[] rows = { 0f, 2.4f, -2.7f };
+            frames.MiniFrames = Enumerable.Range(0, 9).Select(i =>
+            {
+                var go = Wiring.Node("Hole" + i, frames.transform);
+                go.transform.position = new Vector3((i % 3 - 1) * 3.6f, rows[i / 3], 0);
+                go.AddComponent<SpriteRenderer>().sprite = Blank("hole", 2.4f, 2f);
+                go.AddComponent<BoxCollider2D>().size = new Vector2(2.4f, 2f);
+                return go.AddComponent<MiniFrame>();
+            }).ToList();
             mc.Frames = frames;
+
+            var generator = w.Add<GnomeGenerator>(new GameObject("GnomeGenerator"));
+            generator.HumsterPrefab = MiniGnomePrefab(w, "Humster");
+            generator.GnomePrefab = MiniGnomePrefab(w, "MiniGnome");
+            mc.Generator = generator;
+            var factory = w.Add<GnomeFactory>(new GameObject("GnomeFactory"));
+            factory.Dwarfs1 = Skeleton("Dwarfs1");
+            factory.Dwarfs2 = Skeleton("Dwarfs2");
+            factory.Dwarfs3 = Skeleton("Dwarfs3");
+            mc.Factory = factory;
             w.Fill();
+            foreach (var star in mc.ScoreController.StarImages) star.sprite = mc.ScoreController.StarOffSprite;
+        }
+
+        static MiniGnome MiniGnomePrefab(Wiring w, string name)
+        {
+            var go = Wiring.Node(name, w.Prefabs.transform);
+            var gnome = go.AddComponent<MiniGnome>();
+            gnome.BoxCollider2D = go.AddComponent<BoxCollider2D>();
+            var spine = Wiring.Node("Spine", go.transform);
+            gnome.MeshRenderer = spine.AddComponent<MeshRenderer>();
+            gnome.SpineAnimation = spine.AddComponent<SkeletonAnimation>();
+            gnome.SpineAnimation.skeletonDataAsset = Skeleton(name);
+            return gnome;
         }
 
         // ---- ClawVendingMachine ----
