@@ -124,7 +124,8 @@ namespace Start
             var type = FindType(typeName);
             if (type == null) return "no type " + typeName;
             var list = Active(type);
-            if (index >= list.Count) return $"no active {typeName}[{index}]";
+            if (index >= list.Count) list = Engine.AllObjects().SelectMany(g => g.GetComponents<Component>()).Where(type.IsInstanceOfType).ToList();
+            if (index >= list.Count) return $"no {typeName}[{index}]";
             var m = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static)
                 .Where(x => x.Name == method).OrderBy(x => Math.Abs(x.GetParameters().Length - (arg == null ? 0 : 1))).FirstOrDefault();
             if (m == null) return $"no method {typeName}.{method}";

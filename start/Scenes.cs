@@ -138,6 +138,18 @@ namespace Start
             Effects(w);
             Tutorial(w, canvas);
 
+            var coin = Wiring.Node("LuckyCoin", null);
+            coin.tag = "Package";
+            coin.transform.position = new Vector3(0, -6, -1);
+            coin.AddComponent<SpriteRenderer>().sprite = Blank("coin");
+            coin.AddComponent<BoxCollider2D>();
+            w.Add<LockyCoin>(coin).CoinGameobject = coin;
+            gc.LuckyCoinPopup = Wiring.Make<LuckyCoinPopup>("LuckyCoinPopup", gc.transform);
+            gc.LuckyCoinPopup.CoinGameobject = coin;
+            w.Share(gc.LuckyCoinPopup);
+            gc.LuckyCoinPopup.gameObject.SetActive(false);
+            coin.SetActive(false);
+
             w.Fill();
             SettingsLanguages(gc);
         }

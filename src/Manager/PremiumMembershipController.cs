@@ -103,7 +103,6 @@ namespace Manager
       if (userData.premiumItems.Contains(PremiumItems.UnlimitedEnergy.ToString()))
       {
         userData.HasUnlimitedEnergy = false;
-        DataManager.instance.userData.HasUnlimitedEnergy = true;
         userData.premiumItems.Remove(PremiumItems.UnlimitedEnergy.ToString());
       }
       // At most one barrel-or-mystery entry is revoked per call, the first found in this order.
