@@ -295,7 +295,7 @@ namespace Manager
 
         public void RemoveLocalUserData()
         {
-            _reference.Child("Users").Child(_userName).RemoveValueAsync();
+            _reference.Child("Users").Child(GetPlatformName()).Child(_userName).RemoveValueAsync();
         }
 
         /// <summary>

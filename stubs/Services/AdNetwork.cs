@@ -30,12 +30,11 @@ namespace AdNetwork
         public static void setRewardedVideoCallbacks(IRewardedVideoAdListener l) => listener = l;
         public static bool isLoaded(int adType) => adType != REWARDED_VIDEO || videoLoaded;
 
-        static void LoadVideo(int frames)
+        static void LoadVideo(int frames) => Engine.After(frames, () =>
         {
-            if (frames > 0) { Engine.EarlyTickers.Add(() => LoadVideo(frames - 1)); return; }
             videoLoaded = true;
             listener?.onRewardedVideoLoaded(false);
-        }
+        });
 
         public static bool show(int adType, string placement)
         {

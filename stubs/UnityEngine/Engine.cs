@@ -294,6 +294,13 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Runs an action at the start of a later frame (a service answering after a while).</summary>
+        public static void After(int frames, Action action)
+        {
+            if (frames <= 0) EarlyTickers.Add(action);
+            else EarlyTickers.Add(() => After(frames - 1, action));
+        }
+
         /// <summary>Task continuations started on the frame loop run on it, pumped at the start of each frame.</summary>
         public static readonly FrameScheduler Scheduler = new FrameScheduler();
 

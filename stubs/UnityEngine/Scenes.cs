@@ -143,7 +143,7 @@ namespace UnityEngine.SocialPlatforms
 
 namespace UnityEngine
 {
-    /// <summary>Stand-in for the platform's sign-in: one local player, who signs in at once.</summary>
+    /// <summary>Stand-in for the platform's sign-in: one local player, signed in two seconds after asking, as over a network.</summary>
     public static class Social
     {
         class LocalPlayer : SocialPlatforms.ILocalUser
@@ -151,7 +151,12 @@ namespace UnityEngine
             public string id => "local-player";
             public string userName => "LocalPlayer";
             public bool authenticated { get; private set; }
-            public void Authenticate(Action<bool> callback) { authenticated = true; Debug.Log("Social: local player signed in"); callback(true); }
+            public void Authenticate(Action<bool> callback) => Engine.After(120, () =>
+            {
+                authenticated = true;
+                Debug.Log("Social: local player signed in");
+                callback(true);
+            });
         }
         public static SocialPlatforms.ILocalUser localUser { get; } = new LocalPlayer();
     }

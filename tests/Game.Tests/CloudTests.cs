@@ -1,0 +1,73 @@
+using System.IO;
+using Manager;
+using Newtonsoft.Json.Linq;
+using Start;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Sign-in, cloud save, restore on a new phone and reset, on the sign-in and database stand-ins.</summary>
+    public class CloudTests
+    {
+        static JToken Cloud(string dir) => JObject.Parse(File.ReadAllText(Path.Combine(dir, "cloud.json")))["Users"]?["android"]?["LocalPlayer"];
+
+        /// <summary>A phone whose progress (gnome level 6, player level 2) is in the cloud.</summary>
+        static string SavedInTheCloud()
+        {
+            var dir = Play.PastTutorialStart();
+            Play.Data.unlockLevel = 6;
+            Play.Run("click GameController.PrintNextY", "wait 1", "click PlatformUnlocPopup.CloseButtonOn", "wait 8", "quit");
+            return dir;
+        }
+
+        [Fact]
+        public void AfterTheTutorialProgressIsWrittenUnderTheSignedInPlayer()
+        {
+            var dir = SavedInTheCloud();
+            var saved = Cloud(dir);
+            Assert.Equal(6, (int)saved["unlockLevel"]);
+            Assert.Equal(2, (int)saved["level"]);
+            Assert.Equal("{\"1\":2}", (string)saved["gnomesInFrames"]);
+        }
+
+        [Fact]
+        public void ANewPhoneOffersTheCloudProgressAndRestoringRestartsWithIt()
+        {
+            var dir = SavedInTheCloud();
+            File.Delete(Path.Combine(dir, "playerprefs.json"));
+            Player.Boot(dir);
+            Play.Run("click GDPRPopup.Accept", "wait 1", "click TutorialManager.NextButtonCall", "wait 2", "tap frame:0", "wait 2", "tap frame:1", "wait 2",
+                "drag frame:0 frame:1", "wait 2", "click UnlockGnomePopup.CloseButtonOn", "wait 2", "click TutorialManager.TapOnBarrel", "wait 2");
+            var screen = Player.Show();
+            Assert.Contains("popups: RestorePopup", screen);
+            Assert.Contains("gnome <color=#E07949>level 6</color>", screen);
+            Play.Run("click RestorePopup.RestoreProgressButton", "wait 3");
+            Assert.Equal(6, Play.Data.unlockLevel);
+            Assert.Equal(2, Play.Data.level);
+            Assert.StartsWith("0:empty | 1:gnome 2 | 2:empty | 3:empty | 4:empty | 5:locked", Play.Board());
+        }
+
+        [Fact]
+        public void KeepingTheCurrentGameLeavesTheNewProgress()
+        {
+            var dir = SavedInTheCloud();
+            File.Delete(Path.Combine(dir, "playerprefs.json"));
+            Player.Boot(dir);
+            Play.Run("click GDPRPopup.Accept", "wait 1", "click TutorialManager.NextButtonCall", "wait 2", "tap frame:0", "wait 2", "tap frame:1", "wait 2",
+                "drag frame:0 frame:1", "wait 2", "click UnlockGnomePopup.CloseButtonOn", "wait 2", "click TutorialManager.TapOnBarrel", "wait 2",
+                "click RestorePopup.KeepCurrentButton", "wait 1");
+            Assert.Equal(2, Play.Data.unlockLevel);
+            Assert.Equal(1, Play.Data.level);
+            Assert.DoesNotContain("RestorePopup", Player.Show());
+        }
+
+        [Fact]
+        public void ResetAllDataAlsoRemovesTheCloudProgress()
+        {
+            var dir = SavedInTheCloud();
+            Player.Boot(dir);
+            Play.Run("wait 3", "click GameController.ShowSettingsPopup", "wait 1", "click SettingsPopup.ResetAllData", "wait 1");
+            Assert.Null(Cloud(dir));
+        }
+    }
+}
