@@ -115,16 +115,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AfterTheFirstSessionAMergeOnANearlyFullBoardBringsACamera()
+        {
+            var dir = Play.PastTutorialStart();
+            Play.Run("click GameController.PrintNextY", "wait 1", "click PlatformUnlocPopup.CloseButtonOn", "wait 6",
+                "click GameController.PrintNextY", "wait 1", "click PlatformUnlocPopup.CloseButtonOn", "wait 6", "quit");
+            Player.Boot(dir);
+            Play.Run("wait 60");
+            foreach (var frame in new[] { 0, 2, 3, 4, 5 }) Play.Run("tap frame:" + frame);
+            Assert.False(GnomeFactory.IsCameraCreated);
+            Play.Run("drag frame:0 frame:2");
+            Assert.True(GnomeFactory.IsCameraCreated);
+            Assert.StartsWith("0:camera", Play.Board());
+        }
+
+        [Fact]
         public void JoystickOpensTheClawMachineWhoseGnomeLandsInTheChestsFrame()
         {
             Play.PastTutorialStart();
+            Play.Data.unlockLevel = 8;
             Place(PackageType.JOYSTICK, 2, 2);
             var screen = Play.Run("tap frame:2", "wait 2", "show");
-            Assert.Contains("ClawVendingMachine", screen);
+            Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.sceneCount);
             Assert.Contains("popups: ClawVendingMachinePopup", screen);
-            Play.Run("click ClawVendingMachineController.GameButtonOn", "wait 12");
+            Play.Run("click ClawVendingMachineController.GameButtonOn", "wait 12", "click ClawVendingMachineController.UpgradeButtonOn", "wait 2");
+            Assert.Equal(3, ClawVendingMachine.ClawVendingMachineController.Instance.Level);
             Play.Run("click ClawVendingMachineController.CloseButtonOn", "wait 3");
-            Assert.Contains("2:gnome", Play.Board());
+            Assert.Contains("2:gnome 3", Play.Board());
             Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.sceneCount);
         }
 
