@@ -29,7 +29,7 @@ namespace Start
         public static void Register()
         {
             SceneManager.Builders["loading"] = Loading;
-            SceneManager.Builders["main"] = Main;
+            SceneManager.Builders["main"] = MainScene;
             SceneManager.Builders["mini"] = Mini;
             SceneManager.Builders["ClawVendingMachine"] = Claw;
         }
@@ -103,7 +103,7 @@ namespace Start
         }
 
         // ---- main ----
-        static void Main(Scene scene)
+        static void MainScene(Scene scene)
         {
             var w = new Wiring("main");
             var camera = MakeCamera(w, 9.7f);

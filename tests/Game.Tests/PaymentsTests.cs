@@ -147,6 +147,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LimitedTimeOfferFollowsTheWelcomeBackOnceTheStarterPackHasRunOut()
+        {
+            var dir = Play.PastTutorialStart();
+            Play.Data.unlockLevel = 15;
+            Play.Data.tutorialIndex = 11;
+            Play.Data.shopTutorialShown = Play.Data.gnomeUpgradeTutorialShown = Play.Data.starterPackShown = true;
+            Play.Run("wait 1", "quit");
+            PlayerPrefs.SetInt("StarterExpireNextSession", 1);
+            Play.AwayFor(600);
+            Player.Boot(dir);
+            var screen = Play.Run("click WelcomeBackPopup.CloseButtonOn", "wait 2", "show");
+            Assert.Contains("popups: SubscriptionPopup", screen);
+            Assert.True(Play.Data.limitedOfferPackShown);
+            Assert.Contains("SubscriptionPopup/TimerText: 23:59:5", screen);
+            Play.Run("click SubscriptionPopup.BuyPackButtonOn", "wait 1");
+            Assert.Contains(Purchaser.LIMITED_TIME_OFFER_CHEAP_WITH_ADS, Store.Requests);
+        }
+
+        [Fact]
         public void PaidMembershipGrantsItsPerksAndACancelledOneTakesThemBack()
         {
             var dir = Play.PastTutorialStart();
