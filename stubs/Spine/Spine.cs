@@ -135,7 +135,7 @@ namespace Spine
                 }
                 if (!current.TryGetValue(track, out still) || still != e) continue;
                 var q = queued[track];
-                if (q.Count > 0 && e.TrackTime / Math.Max(0.0001f, e.timeScale * TimeScale) >= q[0].Delay / Math.Max(0.0001f, e.timeScale * TimeScale) && e.TrackTime >= q[0].Delay)
+                if (q.Count > 0 && e.TrackTime >= q[0].Delay)
                 {
                     var next = q[0];
                     q.RemoveAt(0);
