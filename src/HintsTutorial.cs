@@ -150,7 +150,7 @@ public class HintsTutorial : MonoBehaviour {
     
     foreach (var chest in _listOfAllChests) {
       if (chest.gameObject.activeInHierarchy) {
-        if (chest.type == PackageType.CHEST) {
+        if (chest.type == Package.Types.Chest) {
           _chestList.Add(chest);
         }
       }
