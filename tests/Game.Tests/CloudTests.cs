@@ -20,6 +20,15 @@ namespace Game.Tests
             return dir;
         }
 
+        /// <summary>The same player on a new phone (no local save), through the opening tutorial.</summary>
+        static void NewPhoneOfAPlayerInTheCloud()
+        {
+            var dir = SavedInTheCloud();
+            File.Delete(Path.Combine(dir, "playerprefs.json"));
+            Player.Boot(dir);
+            Play.OpeningTutorial();
+        }
+
         [Fact]
         public void AfterTheTutorialProgressIsWrittenUnderTheSignedInPlayer()
         {
@@ -33,11 +42,8 @@ namespace Game.Tests
         [Fact]
         public void ANewPhoneOffersTheCloudProgressAndRestoringRestartsWithIt()
         {
-            var dir = SavedInTheCloud();
-            File.Delete(Path.Combine(dir, "playerprefs.json"));
-            Player.Boot(dir);
-            Play.Run("click GDPRPopup.Accept", "wait 1", "click TutorialManager.NextButtonCall", "wait 2", "tap frame:0", "wait 2", "tap frame:1", "wait 2",
-                "drag frame:0 frame:1", "wait 2", "click UnlockGnomePopup.CloseButtonOn", "wait 2", "click TutorialManager.TapOnBarrel", "wait 2");
+            NewPhoneOfAPlayerInTheCloud();
+            Play.Run("wait 1");
             var screen = Player.Show();
             Assert.Contains("popups: RestorePopup", screen);
             Assert.Contains("gnome <color=#E07949>level 6</color>", screen);
@@ -50,12 +56,8 @@ namespace Game.Tests
         [Fact]
         public void KeepingTheCurrentGameLeavesTheNewProgress()
         {
-            var dir = SavedInTheCloud();
-            File.Delete(Path.Combine(dir, "playerprefs.json"));
-            Player.Boot(dir);
-            Play.Run("click GDPRPopup.Accept", "wait 1", "click TutorialManager.NextButtonCall", "wait 2", "tap frame:0", "wait 2", "tap frame:1", "wait 2",
-                "drag frame:0 frame:1", "wait 2", "click UnlockGnomePopup.CloseButtonOn", "wait 2", "click TutorialManager.TapOnBarrel", "wait 2",
-                "click RestorePopup.KeepCurrentButton", "wait 1");
+            NewPhoneOfAPlayerInTheCloud();
+            Play.Run("wait 1", "click RestorePopup.KeepCurrentButton", "wait 1");
             Assert.Equal(2, Play.Data.unlockLevel);
             Assert.Equal(1, Play.Data.level);
             Assert.DoesNotContain("RestorePopup", Player.Show());

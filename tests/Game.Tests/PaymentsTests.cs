@@ -102,6 +102,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FreeTrialsUnlockAfterTwoAndThreeLongSessionsPastTheShop()
+        {
+            var dir = Play.PastTutorialStart();
+            Play.Data.shopTutorialShown = true;
+            Play.Data.sessionCountAfterShopActivation = 1;
+            Play.Run("wait 1", "quit");
+            Play.AwayFor(900);
+            Player.Boot(dir);
+            Assert.True(Play.Data.isFreeTapToMergeUnlocked);
+            Assert.False(Play.Data.isFreeFastForwardUnlocked);
+            Assert.Contains("QuikMergeFeaturePopup", Play.Run("click WelcomeBackPopup.CloseButtonOn", "wait 1", "show"));
+            Play.Run("quit");
+            Play.AwayFor(900);
+            Player.Boot(dir);
+            Assert.True(Play.Data.isFreeFastForwardUnlocked);
+        }
+
+        [Fact]
         public void TapToMergeOfferOpensAfterItsFreeUses()
         {
             Play.PastTutorialStart();

@@ -32,11 +32,15 @@ namespace Game.Tests
         public static string PastTutorialStart()
         {
             var dir = NewPhone();
+            OpeningTutorial();
+            return dir;
+        }
+
+        /// <summary>Consent, then tutorial steps 0-4 as the player does them.</summary>
+        public static void OpeningTutorial() =>
             Run("click GDPRPopup.Accept", "wait 1", "click TutorialManager.NextButtonCall", "wait 2",
                 "tap frame:0", "wait 2", "tap frame:1", "wait 2", "drag frame:0 frame:1", "wait 2",
                 "click UnlockGnomePopup.CloseButtonOn", "wait 2", "click TutorialManager.TapOnBarrel", "wait 1");
-            return dir;
-        }
 
         /// <summary>The board line of the screen.</summary>
         public static string Board() => Regex.Match(Player.Show(), "board: (.*)").Groups[1].Value;
