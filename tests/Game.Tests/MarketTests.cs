@@ -29,8 +29,10 @@ namespace Game.Tests
             Assert.Contains("gnomeItemPrefab(Clone)/name: Pebble Picker", screen);
             var price = decimal.Parse(Play.Data.shopGnomeCosts["2"]);
             var coins = Play.Data.coinsCount;
+            var spent = DataManager.instance.achievementData.progressByAchievement[AchievementData.TINY_SPENDER];
             Play.Run("click GnomeShopItem[0].Buy", "wait 1");
             Assert.True(Play.Data.coinsCount <= coins - price + 100, "the price is taken");
+            Assert.Equal(spent + 1, DataManager.instance.achievementData.progressByAchievement[AchievementData.TINY_SPENDER]);
             Assert.Equal(price * 1.15m, decimal.Parse(Play.Data.shopGnomeCosts["2"]));
             Assert.Contains("2:chest 2", Play.Board());
         }

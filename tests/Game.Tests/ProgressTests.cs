@@ -50,8 +50,10 @@ namespace Game.Tests
             var gain = gnome.gainAmount;
             Play.Run("click GameController.ShowGnomeBookPopup", "wait 1", "click GnomBookItem[1].UpgradeButtonOn", "wait 1");
             Assert.Equal(gain, gnome.gainAmount);
+            var spent = DataManager.instance.achievementData.progressByAchievement[AchievementData.TINY_SPENDER];
             Play.Run("click GameController.AddCoins", "click GnomBookItem[1].UpgradeButtonOn", "wait 2");
             Assert.Equal(gain * 1.15m, gnome.gainAmount);
+            Assert.Equal(spent + 1, DataManager.instance.achievementData.progressByAchievement[AchievementData.TINY_SPENDER]);
             Assert.Equal(2, Play.Data.gnomeUpgradeByLevel["2"]);
             Assert.True(Play.Data.coinsCount < 10000000000000000000m);
             var screen = Play.Run("click GnomeBookPopup.PageRight", "click GnomBookItem[1].OpenMoreInfoAboutGnom", "wait 1", "show");
