@@ -159,6 +159,15 @@ namespace Game.Tests
             Assert.Contains("TutorialTextYellow", Player.Show());
             Play.Run("click GameController.ShowMiniGameSlider", "wait 2");
             Assert.Equal(9, Play.Data.tutorialIndex);
+            Play.Run("click MiniGameSlider.CloseButtonOn", "wait 1");
+            Engine.Run(() => GameController.instance.frameManager.frames[0].Gnome.LevelUp(2));
+            Play.Run("wait 1", "click UnlockGnomePopup.CloseButtonOn", "wait 2");
+            Assert.Contains("TutorialTextYellow", Player.Show());
+            Play.Run("click GameController.ShowGnomeBookPopup", "wait 3");
+            Assert.Equal(10, Play.Data.tutorialIndex);
+            Assert.Contains("TutorialText: Upgrade this gnome to mine more.", Player.Show());
+            Play.Run("click TutorialManager.UpgradeGnome", "wait 2");
+            Assert.Equal(11, Play.Data.tutorialIndex);
         }
     }
 }
