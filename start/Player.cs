@@ -206,7 +206,7 @@ namespace Start
         public static string Show()
         {
             var sb = new StringBuilder();
-            sb.AppendLine("scene: " + string.Join(" + ", SceneManager.GetActiveScene().name));
+            sb.AppendLine("scene: " + string.Join(" + ", Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name)));
             var popups = Active(typeof(UI.Popup)).Select(p => p.GetType().Name).Concat(Active(typeof(UI.GDPRPopup)).Select(p => "GDPRPopup")).Distinct().ToList();
             sb.AppendLine("popups: " + (popups.Count == 0 ? "none" : string.Join(", ", popups)));
             foreach (var text in Active(typeof(Text)).Cast<Text>())

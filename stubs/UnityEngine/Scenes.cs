@@ -38,6 +38,7 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => loaded.Count;
         public static Scene GetActiveScene() => active;
+        public static Scene GetSceneAt(int index) => loaded[index];
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode, new AsyncOperation(), false);

@@ -138,7 +138,7 @@ namespace Game.Tests
             Play.Data.unlockLevel = 8;
             Place(PackageType.JOYSTICK, 2, 2);
             var screen = Play.Run("tap frame:2", "wait 2", "show");
-            Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.sceneCount);
+            Assert.Contains("scene: main + ClawVendingMachine", screen);
             Assert.Contains("popups: ClawVendingMachinePopup", screen);
             Play.Run("click ClawVendingMachineController.GameButtonOn", "wait 12", "click ClawVendingMachineController.UpgradeButtonOn", "wait 2");
             Assert.Equal(3, ClawVendingMachine.ClawVendingMachineController.Instance.Level);
