@@ -682,7 +682,7 @@ namespace Manager
             tutorialBanner.gameObject.SetActive(true);
 
             // Chooses the follow-up for the step just completed. Steps with no case only run
-            // CheckToGenerate and wait for outside code to show the next step.
+            // CheckToGenerate, hide the manager and wait for outside code to show the next step.
             switch (index)
             {
                 case 1:
