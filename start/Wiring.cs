@@ -60,7 +60,6 @@ namespace Start
         public void Share(Component c)
         {
             if (!shared.ContainsKey(c.GetType())) shared[c.GetType()] = c;
-            pending.Enqueue(c);
         }
 
         public static GameObject Node(string name, Transform parent, bool ui = false)
@@ -86,8 +85,6 @@ namespace Start
                 var c = pending.Dequeue();
                 if (c == null || !filled.Add(c)) continue;
                 FillFields(c);
-                foreach (var child in c.GetComponentsInChildren<MonoBehaviour>(true))
-                    if (child.GetType().Assembly == GameAssembly && !filled.Contains(child)) pending.Enqueue(child);
             }
         }
 

@@ -18,7 +18,7 @@ namespace DG.Tweening
 
     public abstract class Tween
     {
-        public TweenCallback onComplete, onKill, onUpdate, onStart;
+        public TweenCallback onComplete, onKill, onUpdate;
         public float duration, delay;
         public int loops = 1;
         public LoopType loopType;
@@ -61,7 +61,7 @@ namespace DG.Tweening
             if (isComplete) return true;
             float t = abs - delay;
             if (t < 0) return false;
-            if (!started) { started = true; Startup(); onStart?.Invoke(); }
+            if (!started) { started = true; Startup(); }
             if (duration <= 0 || loops >= 0 && t >= duration * loops)
             {
                 int n = loops < 0 ? 1 : loops;
@@ -125,7 +125,7 @@ namespace DG.Tweening
     {
         internal readonly List<(float at, Tween tween)> items = new List<(float, Tween)>();
         internal readonly List<(float at, TweenCallback cb)> callbacks = new List<(float, TweenCallback)>();
-        float lastAt, passed = -1;
+        float passed = -1;
 
         internal Sequence() { ease = Ease.Linear; }
 
@@ -134,12 +134,9 @@ namespace DG.Tweening
             if (t == null) return this;
             t.sequenced = true;
             items.Add((at, t));
-            lastAt = at;
             duration = Math.Max(duration, at + t.FullDuration);
             return this;
         }
-        internal Sequence Append(Tween t) => Insert(duration, t);
-        internal Sequence Join(Tween t) => Insert(lastAt, t);
         internal Sequence InsertCallback(float at, TweenCallback cb)
         {
             callbacks.Add((at, cb));
@@ -258,8 +255,6 @@ namespace DG.Tweening
             foreach (var t in list) { t.Rewind(); t.isPlaying = true; }
             return list.Count;
         }
-        internal static void Revive(Tween t) { if (!tweens.Contains(t)) tweens.Add(t); }
-        public static int TotalPlayingTweens() => tweens.Count(t => !t.killed && !t.sequenced && t.isPlaying);
     }
 
     public static class TweenExtensions
@@ -271,11 +266,6 @@ namespace DG.Tweening
             t.DoKill();
         }
         public static T Play<T>(this T t) where T : Tween { if (t != null) t.isPlaying = true; return t; }
-        public static T Pause<T>(this T t) where T : Tween { if (t != null) t.isPlaying = false; return t; }
-        public static void Complete(this Tween t) { if (t != null && !t.killed) { t.CompleteNow(); t.DoKill(); } }
-        public static void Restart(this Tween t) { if (t == null) return; t.Rewind(); t.isPlaying = true; DOTween.Revive(t); }
-        public static bool IsActive(this Tween t) => t != null && !t.killed;
-        public static bool IsPlaying(this Tween t) => t != null && !t.killed && t.isPlaying && !t.isComplete;
     }
 
     public static class TweenSettingsExtensions
@@ -284,20 +274,12 @@ namespace DG.Tweening
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; t.curve = null; return t; }
         public static T SetEase<T>(this T t, AnimationCurve curve) where T : Tween { t.curve = curve; return t; }
         public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
-        public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
         public static T SetLoops<T>(this T t, int loops) where T : Tween { t.loops = loops == 0 ? 1 : loops; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween { t.loops = loops == 0 ? 1 : loops; t.loopType = loopType; return t; }
         public static T SetRelative<T>(this T t) where T : Tween { t.isRelative = true; return t; }
         public static T SetRelative<T>(this T t, bool isRelative) where T : Tween { t.isRelative = isRelative; return t; }
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween => t;
-        public static T SetAutoKill<T>(this T t, bool autoKill) where T : Tween => t;
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
         public static Sequence Insert(this Sequence s, float atPosition, Tween t) => s.Insert(atPosition, t);
-        public static Sequence Append(this Sequence s, Tween t) => s.Append(t);
-        public static Sequence Join(this Sequence s, Tween t) => s.Join(t);
         public static Sequence AppendInterval(this Sequence s, float interval) { s.duration += interval; return s; }
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback) => s.InsertCallback(s.duration, callback);
         public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback) => s.InsertCallback(atPosition, callback);
@@ -320,7 +302,6 @@ namespace DG.Tweening
             return tw;
         }
 
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOMove(this Transform t, Vector3 end, float d, bool snapping = false) => V3(t, () => t.position, v => t.position = v, end, d);
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOMoveX(this Transform t, float end, float d, bool snapping = false) => Axis(t, () => t.position, v => t.position = v, 0, end, d);
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOMoveY(this Transform t, float end, float d, bool snapping = false) => Axis(t, () => t.position, v => t.position = v, 1, end, d);
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOLocalMove(this Transform t, Vector3 end, float d, bool snapping = false) => V3(t, () => t.localPosition, v => t.localPosition = v, end, d);
@@ -330,8 +311,6 @@ namespace DG.Tweening
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOScale(this Transform t, float end, float d) => V3(t, () => t.localScale, v => t.localScale = v, new Vector3(end, end, end), d);
         public static TweenerCore<Quaternion, Vector3, QuaternionOptions> DOLocalRotate(this Transform t, Vector3 end, float d, RotateMode mode = RotateMode.Fast) =>
             new TweenerCore<Quaternion, Vector3, QuaternionOptions>(() => t.localEulerAngles, v => t.localEulerAngles = v, end, d, Vector3.Lerp, (a, b) => a + b) { target = t };
-        public static TweenerCore<Quaternion, Vector3, QuaternionOptions> DORotate(this Transform t, Vector3 end, float d, RotateMode mode = RotateMode.Fast) =>
-            new TweenerCore<Quaternion, Vector3, QuaternionOptions>(() => t.eulerAngles, v => t.eulerAngles = v, end, d, Vector3.Lerp, (a, b) => a + b) { target = t };
 
         static TweenerCore<Color, Color, ColorOptions> C(object target, Func<Color> get, Action<Color> set, Color end, float d) =>
             new TweenerCore<Color, Color, ColorOptions>(get, set, end, d, Color.Lerp, (a, b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a)) { target = target };
@@ -343,9 +322,7 @@ namespace DG.Tweening
         }
         public static TweenerCore<Color, Color, ColorOptions> DOColor(this SpriteRenderer t, Color end, float d) => C(t, () => t.color, v => t.color = v, end, d);
         public static TweenerCore<Color, Color, ColorOptions> DOFade(this SpriteRenderer t, float end, float d) => Fade(t, () => t.color, v => t.color = v, end, d);
-        public static TweenerCore<Color, Color, ColorOptions> DOColor(this Material m, Color end, string property, float d) => C(m, () => m.GetColor(property), v => m.SetColor(property, v), end, d);
         public static int DORestart(this Component target, bool includeDelay = true) => DOTween.Restart(target);
-        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
     }
 
     public static class ShortcutExtensions46
@@ -365,8 +342,6 @@ namespace DG.Tweening
             tw.endFor = s => new Vector2(s.x, end + (tw.isRelative ? s.y : 0));
             return tw;
         }
-        public static TweenerCore<Vector2, Vector2, VectorOptions> DOSizeDelta(this RectTransform t, Vector2 end, float d, bool snapping = false) =>
-            new TweenerCore<Vector2, Vector2, VectorOptions>(() => t.sizeDelta, v => t.sizeDelta = v, end, d, (a, b, x) => a + (b - a) * x, (a, b) => a + b) { target = t };
         static TweenerCore<Color, Color, ColorOptions> C(Graphic g, Color end, float d) =>
             new TweenerCore<Color, Color, ColorOptions>(() => g.color, v => g.color = v, end, d, Color.Lerp, (a, b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a)) { target = g };
         static TweenerCore<Color, Color, ColorOptions> Fade(Graphic g, float end, float d)
@@ -381,10 +356,6 @@ namespace DG.Tweening
         public static TweenerCore<Color, Color, ColorOptions> DOFade(this Text t, float end, float d) => Fade(t, end, d);
         public static TweenerCore<float, float, FloatOptions> DOFade(this CanvasGroup t, float end, float d) =>
             new TweenerCore<float, float, FloatOptions>(() => t.alpha, v => t.alpha = v, end, d, (a, b, x) => a + (b - a) * x, (a, b) => a + b) { target = t };
-        public static TweenerCore<float, float, FloatOptions> DOFillAmount(this Image t, float end, float d) =>
-            new TweenerCore<float, float, FloatOptions>(() => t.fillAmount, v => t.fillAmount = v, end, d, (a, b, x) => a + (b - a) * x, (a, b) => a + b) { target = t };
-        public static TweenerCore<float, float, FloatOptions> DOValue(this Slider t, float end, float d, bool snapping = false) =>
-            new TweenerCore<float, float, FloatOptions>(() => t.value, v => t.value = v, end, d, (a, b, x) => a + (b - a) * x, (a, b) => a + b) { target = t };
     }
 }
 

@@ -48,9 +48,7 @@ namespace Spine
         public Skin Skin { get; private set; }
         public Skeleton(SkeletonData data) { this.data = data; }
         public void SetSkin(string skinName) => Skin = data.FindSkin(skinName);
-        public void SetSkin(Skin skin) => Skin = skin;
         public void SetToSetupPose() { }
-        public void SetSlotsToSetupPose() { }
     }
 
     public class TrackEntry
@@ -82,8 +80,6 @@ namespace Spine
         readonly Dictionary<int, List<TrackEntry>> queued = new Dictionary<int, List<TrackEntry>>();
 
         public AnimationState(SkeletonData data) { this.data = data; }
-
-        public TrackEntry GetCurrent(int track) => current.TryGetValue(track, out var e) ? e : null;
 
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {

@@ -61,7 +61,6 @@ namespace UnityEngine.UI
         public Material defaultMaterial { get; } = new Material();
         public RectTransform rectTransform => transform as RectTransform;
         public void SetNativeSize() { }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => color.a = alpha;
     }
     public abstract class MaskableGraphic : Graphic { }
 
@@ -72,7 +71,6 @@ namespace UnityEngine.UI
         public float fillAmount = 1f;
         public Type type;
     }
-    public class RawImage : MaskableGraphic { public Texture texture; }
 
     public class Text : MaskableGraphic
     {
@@ -123,15 +121,11 @@ namespace UnityEngine.UI
     {
         public RectTransform content;
         public Vector2 normalizedPosition { get; set; }
-        public float verticalNormalizedPosition { get; set; }
-        public float horizontalNormalizedPosition { get; set; }
     }
     public class CanvasScaler : UIBehaviour
     {
         public float matchWidthOrHeight { get; set; }
-        public Vector2 referenceResolution = new Vector2(1080, 1920);
     }
-    public class Mask : UIBehaviour { }
 
     public class GraphicRaycaster : UIBehaviour
     {
