@@ -273,7 +273,7 @@ namespace Start
             tm.TutorialBannerYellow.gameObject.SetActive(false);
             tm.tutorialText = Wiring.Make<TutorialText>("TutorialText", tm.tutorialBanner);
             tm.TutorialTextYellow = Wiring.Make<TutorialText>("TutorialTextYellow", tm.TutorialBannerYellow);
-            tm.TutorialTextWhite = Wiring.Make<TutorialText>("TutorialTextWhite", tm.tutorialBanner);
+            tm.TutorialTextWhite = Wiring.Make<TutorialText>("TutorialTextWhite", tm.TutorialBannerYellow);
             tm.nextButton = Wiring.Make<Button>("NextButton", tm.tutorialBanner);
             tm.bgColorBlackColor = gcBlack;
             tm.bgColorWhiteColor = gcWhite;

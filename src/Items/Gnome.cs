@@ -363,15 +363,19 @@ namespace Items
         }
 
         /// <summary>
-        /// Claims the frame, clears any package reference on it and saves the placement. A null
-        /// frame only saves and clears enteredFrame.
+        /// Claims the frame, returns an opened package still holding it to the pool and saves the
+        /// placement. A null frame only saves and clears enteredFrame.
         /// </summary>
         public void SetFrame(Frame frame)
         {
             this.frame = frame;
             if (frame != null)
             {
-                frame.Package = null;
+                if (frame.Package != null)
+                {
+                    GameController.instance.packageGenerator.DestroyPackage(frame.Package);
+                    frame.Unlock();
+                }
                 frame.Gnome = this;
 
                 transform.position = new Vector3(frame.transform.position.x - 0.1f,

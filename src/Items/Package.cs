@@ -142,15 +142,14 @@ namespace Items
         }
 
         /// <summary>
-        /// Frees the frame, forgets the saved entry, returns to the pool and hands out what the
-        /// package holds.
+        /// Forgets the saved entry, returns to the pool and hands out what the package holds. A
+        /// gift or joystick keeps its frame locked until its reward gnome lands there.
         /// </summary>
         public void Open()
         {
             var game = GameController.instance;
             int frameIndex = game.frameManager.frames.IndexOf(frame);
             var openedFrame = frame;
-            openedFrame.Unlock();
             frame = null;
 
             if (type == PackageType.CHEST)
@@ -164,7 +163,15 @@ namespace Items
                 DataManager.instance.RemoveGiftData(frameIndex);
             }
 
-            game.packageGenerator.DestroyPackage(this);
+            if (type == PackageType.GIFT || type == PackageType.JOYSTICK)
+            {
+                gameObject.SetActive(false);
+            }
+            else
+            {
+                openedFrame.Unlock();
+                game.packageGenerator.DestroyPackage(this);
+            }
 
             switch (type)
             {

@@ -16,7 +16,6 @@ namespace Manager
 
     public class ABTesting : MonoBehaviour
     {
-        public ABTestingData DefaultTestingData = new ABTestingData();
         public ABTestingData CurrentTestingData;
 
         public void Init()
@@ -25,16 +24,11 @@ namespace Manager
         }
 
         /// <summary>
-        /// Takes the test values kept in PlayerPrefs, or the defaults.
+        /// Takes the values under test: with no test running, the defaults.
         /// </summary>
         public void Load()
         {
-            CurrentTestingData = new ABTestingData
-            {
-                InterstitialAdsPopupCloseCount = PlayerPrefs.GetInt("InterstitialAdsPopupCloseCount", DefaultTestingData.InterstitialAdsPopupCloseCount),
-                InterstitialAdsStayOnPopupTime = PlayerPrefs.GetFloat("InterstitialAdsStayOnPopupTime", DefaultTestingData.InterstitialAdsStayOnPopupTime),
-                SubscriptionPopupVersion = PlayerPrefs.GetInt("SubscriptionPopupVersion", DefaultTestingData.SubscriptionPopupVersion)
-            };
+            CurrentTestingData = new ABTestingData();
         }
     }
 }

@@ -14,7 +14,6 @@ namespace Manager
         public static AdsManager instance;
 
         public GDPRPopup GdprPopup;
-        public string AppKey;
         public bool isAdsLoaded;
 
         private string _placement;
@@ -23,6 +22,9 @@ namespace Manager
         {
             if (instance != null && instance != this)
             {
+                // A restart after the data was reset asks for consent again.
+                if (!PlayerPrefs.HasKey("gdpr"))
+                    instance.GdprPopup.ShowMe = true;
                 Destroy(gameObject);
                 return;
             }
@@ -40,7 +42,7 @@ namespace Manager
         public void Init(bool hasAccepted)
         {
             Ads.setRewardedVideoCallbacks(this);
-            Ads.initialize(AppKey, Ads.INTERSTITIAL | Ads.REWARDED_VIDEO, hasAccepted);
+            Ads.initialize(Ads.INTERSTITIAL | Ads.REWARDED_VIDEO, hasAccepted);
         }
 
         public void ShowInterstititial()

@@ -400,6 +400,7 @@ public class PackageGenerator : MonoBehaviour
         if (!fullText.activeSelf)
         {
 			CountFreeFastForwardUse();
+			_isBarrelDown = false;
 			SoundManager.Instance.PlaySingle(barrelSound, 0.4f, true);
             // A tap adds one step without starting the fast-forward chain.
             IncreaseProgress(1, false);

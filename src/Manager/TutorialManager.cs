@@ -201,7 +201,7 @@ namespace Manager
                 }
             };
 
-            // Only used for steps 7 and 8: entry 0 serves index 7 and entry 1 serves index 8.
+            // Only used for steps 8 and 9: entry 0 serves index 8 and entry 1 serves index 9.
             _tutorialStepsYellow = new List<TutorialStep> {
                 new TutorialStep {
                     text = LocalizationManager.GetTranslation("Sheet1/Intro_title_mini_game"),
@@ -248,19 +248,19 @@ namespace Manager
 
         public void SetTextYellow()
         {
-            // Maps index 7 to entry 0 and index 8 to entry 1. Other steps keep the previous text.
-            if (_tutorialStepsYellow != null && index > 6 && index < 9)
+            // Maps index 8 to entry 0 and index 9 to entry 1. Other steps keep the previous text.
+            if (_tutorialStepsYellow != null && index > 7 && index < 10)
             {
-                TutorialTextYellow.localizedText = _tutorialStepsYellow[index - 7].text;
+                TutorialTextYellow.localizedText = _tutorialStepsYellow[index - 8].text;
                 TutorialTextYellow.text.text = TutorialTextYellow.localizedText;
             }
         }
 
         public void SetTextWhite()
         {
-            if (_tutorialStepsWhite != null && index > 6 && index < 9)
+            if (_tutorialStepsWhite != null && index > 7 && index < 10)
             {
-                TutorialTextWhite.localizedText = _tutorialStepsWhite[index - 7].text;
+                TutorialTextWhite.localizedText = _tutorialStepsWhite[index - 8].text;
                 TutorialTextWhite.text.text = TutorialTextWhite.localizedText;
             }
         }

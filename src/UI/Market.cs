@@ -250,9 +250,9 @@ namespace UI
                 // Time away from the shop is subtracted from the stored remainder; a clock set
                 // back gives a non-positive value and is ignored.
                 int passedSeconds = (int)timeDiference.TotalSeconds;
+                giftLeftTime = DataManager.instance.userData.giftLeftTime;
                 if (passedSeconds > 0)
                 {
-                    giftLeftTime = DataManager.instance.userData.giftLeftTime;
                     giftLeftTime -= (int)passedSeconds;
                     DataManager.instance.userData.giftLeftTime = giftLeftTime;
                     DataManager.instance.SynchLocalProgress();
@@ -264,9 +264,8 @@ namespace UI
                 }
                 else
                 {
-                    // The timer restarts from the full cooldown minus the time away, which
-                    // replaces the stored remainder.
-                    StartGiftTimer(passedSeconds);
+                    // The timer goes on from the stored remainder less the time away.
+                    StartGiftTimer(GIFT_TIME - giftLeftTime);
                     CalculateAndShowGiftTime();
                 }
             }

@@ -242,6 +242,8 @@ namespace UI
             IsNotificationsOff = !IsNotificationsOff;
             TapTicios();
             PlayerPrefs.SetInt("NotificationsOff", IsNotificationsOff ? 1 : 0);
+            if (IsNotificationsOff)
+                NotificationSender.Instance.ClearNotifications();
         }
 
         public void RestorePurchases()
@@ -253,15 +255,12 @@ namespace UI
 
         public void ResetAllData()
         {
-            // LoadScene only takes effect at the end of the frame, so the destroy and wipe below
-            // still run in the current scene first.
-            SceneManager.LoadScene("tenc");
-            // Destroy removes the GameController component, not its GameObject.
-            Destroy(GameController.instance);
             // This clears every PlayerPrefs key, including sound, music and language settings, not
             // just game progress.
             PlayerPrefs.DeleteAll();
             FirebaseManager.instance.RemoveLocalUserData();
+            // The restart stops the save timer and starts over from loading, as on a first launch.
+            GameController.instance.RestartGame();
         }
 
         public void CloseButtonOn()

@@ -21,7 +21,7 @@ namespace AdNetwork
         static bool videoLoaded;
         public static bool Consent { get; private set; }
 
-        public static void initialize(string appKey, int adTypes, bool consent)
+        public static void initialize(int adTypes, bool consent)
         {
             Consent = consent;
             ServiceLog.Record("Ads.initialize consent=" + consent);

@@ -35,7 +35,6 @@ namespace DevToDev
         public void SetSpent(Dictionary<string, int> r) => parts.Add("spent=" + string.Join(",", r.Select(x => x.Key + ":" + x.Value)));
         public void SetSource(string source) => parts.Add("source=" + source);
         public void SetSuccessfulCompletion(bool ok) => parts.Add("success=" + ok);
-        public void SetDifficulty(int d) => parts.Add("difficulty=" + d);
         public override string ToString() => string.Join(", ", parts);
     }
     public static class Analytics

@@ -40,7 +40,6 @@ namespace Firebase.Auth
     public sealed class FirebaseUser
     {
         public string DisplayName { get; internal set; }
-        public string UserId { get; internal set; }
     }
     public sealed class FirebaseAuth
     {
@@ -49,7 +48,7 @@ namespace Firebase.Auth
         public event EventHandler StateChanged;
         Task<FirebaseUser> SignIn(string name)
         {
-            CurrentUser = new FirebaseUser { DisplayName = name, UserId = name };
+            CurrentUser = new FirebaseUser { DisplayName = name };
             Debug.Log("FirebaseAuth: signed in " + name);
             StateChanged?.Invoke(this, EventArgs.Empty);
             return Task.FromResult(CurrentUser);
@@ -111,7 +110,6 @@ namespace Firebase.Database
             return Task.CompletedTask;
         }
         public Task SetValueAsync(object value) => Write(value == null ? null : JToken.FromObject(value));
-        public Task SetRawJsonValueAsync(string json) => Write(JToken.Parse(json));
         public Task RemoveValueAsync() => Write(null);
     }
 

@@ -64,7 +64,6 @@ namespace UnityEngine.Purchasing
     {
         public decimal localizedPrice { get; } = 1.99m;
         public string isoCurrencyCode { get; } = "USD";
-        public string localizedPriceString => "$1.99";
     }
     public class Product
     {
@@ -73,7 +72,6 @@ namespace UnityEngine.Purchasing
         public bool availableToPurchase => true;
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
-        public bool hasReceipt => receipt != null;
     }
     public class ProductCollection
     {
@@ -206,7 +204,6 @@ namespace UnityEngine.Purchasing
     public static class MiniJson
     {
         public static object JsonDecode(string json) => MiniJSON.Json.Deserialize(json);
-        public static string JsonEncode(object o) => MiniJSON.Json.Serialize(o);
     }
 }
 

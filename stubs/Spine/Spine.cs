@@ -60,10 +60,8 @@ namespace Spine
         public float Delay { get; internal set; }
         public float TrackTime { get; internal set; }
         public event AnimationState.TrackEntryDelegate Complete;
-        public event AnimationState.TrackEntryDelegate End;
         public event AnimationState.TrackEntryEventDelegate Event;
         internal void FireComplete() => Complete?.Invoke(this);
-        internal void FireEnd() => End?.Invoke(this);
         internal void FireEvent(Event e) => Event?.Invoke(this, e);
     }
 
@@ -83,7 +81,6 @@ namespace Spine
 
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
-            if (current.TryGetValue(trackIndex, out var old)) old.FireEnd();
             var e = new TrackEntry { Animation = data.FindAnimation(animationName), Loop = loop };
             current[trackIndex] = e;
             queued[trackIndex] = new List<TrackEntry>();
@@ -135,7 +132,6 @@ namespace Spine
                 {
                     var next = q[0];
                     q.RemoveAt(0);
-                    e.FireEnd();
                     current[track] = next;
                 }
             }
@@ -224,8 +220,6 @@ namespace Spine.Modules.SkeletonGraphic
     {
         public SkeletonDataAsset skeletonDataAsset;
         public string initialSkinName;
-        public string startingAnimation;
-        public bool startingLoop;
         public float timeScale = 1f;
         [NonSerialized] Skeleton skeleton;
         [NonSerialized] AnimationState state;
@@ -238,7 +232,6 @@ namespace Spine.Modules.SkeletonGraphic
             skeleton = new Skeleton(skeletonDataAsset.GetSkeletonData(false));
             if (!string.IsNullOrEmpty(initialSkinName)) skeleton.SetSkin(initialSkinName);
             state = new AnimationState(skeleton.data);
-            if (!string.IsNullOrEmpty(startingAnimation)) state.SetAnimation(0, startingAnimation, startingLoop);
         }
         void Update() { if (skeletonDataAsset != null) AnimationState.Update(Time.deltaTime * timeScale); }
     }

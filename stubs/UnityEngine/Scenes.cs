@@ -14,7 +14,6 @@ namespace UnityEngine.SceneManagement
         public string name { get; }
         internal int handle;
         internal Scene(string name, int handle) { this.name = name; this.handle = handle; }
-        public bool IsValid() => handle != 0;
         public bool isLoaded { get { var h = handle; return SceneManager.loaded.Any(s => s.handle == h); } }
     }
 
@@ -116,7 +115,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
         public void RemoveListener(UnityAction call) => calls.Remove(call);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke() { foreach (var c in calls.ToList()) c(); }
     }
     public class UnityEvent<T0> : UnityEventBase

@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }
 
@@ -75,7 +74,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text = "";
-        public int fontSize = 14;
     }
 
     public struct SpriteState
@@ -97,7 +95,7 @@ namespace UnityEngine.UI
     }
     public class Slider : Selectable
     {
-        public float minValue = 0f, maxValue = 1f;
+        public float maxValue = 1f;
         public float value;
     }
     public class Toggle : Selectable

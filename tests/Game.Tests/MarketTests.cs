@@ -10,11 +10,12 @@ namespace Game.Tests
     public class MarketTests
     {
         /// <summary>Past the opening tutorial and the shop tutorial (one level-2 chest bought), with coins to spend.</summary>
-        static void PastShopTutorial()
+        static string PastShopTutorial()
         {
-            Play.PastTutorialStart();
+            var dir = Play.PastTutorialStart();
             Play.Run("click GameController.AddCoins", "wait 4", "click GameController.ShowShop", "wait 3", "click TutorialManager.BuyGnome", "wait 2",
                 "click Market.CloseButtonOn", "wait 1");
+            return dir;
         }
 
         static void Place(PackageType type, int level, int frame) =>
@@ -43,15 +44,18 @@ namespace Game.Tests
             PastShopTutorial();
             Play.Data.coinsCount = 10;
             var board = Play.Board();
+            var price = Play.Data.shopGnomeCosts["2"];
             Play.Run("click GameController.ShowShop", "wait 1", "click GnomeShopItem[0].Buy", "wait 1");
             Assert.Equal(board, Play.Board());
-            Assert.Equal("1", "1");
+            Assert.True(Play.Data.coinsCount >= 10);
+            Assert.Equal(price, Play.Data.shopGnomeCosts["2"]);
             Play.Run("click GameController.AddCoins", "click Market.CloseButtonOn", "wait 40");
             var full = Play.Board();
             var coins = Play.Data.coinsCount;
             Play.Run("click GameController.ShowShop", "wait 1", "click GnomeShopItem[0].Buy", "wait 1");
             Assert.Equal(full, Play.Board());
             Assert.True(Play.Data.coinsCount >= coins);
+            Assert.Equal(price, Play.Data.shopGnomeCosts["2"]);
         }
 
         [Fact]
@@ -65,15 +69,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MarketGiftFromLevelFiveDropsAGiftAndStartsItsTwoHourCountdown()
+        public void MarketGiftFromLevelFiveDropsAGiftAndItsTwoHourCountdownGoesOnInTheNextRun()
         {
-            PastShopTutorial();
+            var dir = PastShopTutorial();
             for (int i = 0; i < 4; i++) Play.Run("click GameController.PrintNextY", "wait 1", "click PlatformUnlocPopup.CloseButtonOn", "wait 6");
             var screen = Play.Run("click GameController.ShowShop", "wait 1", "click GiftGenerator.GenerateGift False", "wait 2", "show");
             Assert.Contains("GiftSuccessPopup", screen);
             Assert.Matches("[0-9]:gift", Play.Board());
             Play.Run("click GiftSuccessPopup.CloseButtonOn", "wait 1", "click GameController.ShowShop", "wait 2");
             Assert.Contains("timerText: 01:59:5", Player.Show());
+            Play.Run("wait 60", "quit");
+            var left = Play.Data.giftLeftTime;
+            Play.AwayFor(30);
+            Player.Boot(dir);
+            Play.Run("click GameController.ShowShop", "wait 1");
+            var shown = System.TimeSpan.Parse(System.Text.RegularExpressions.Regex.Match(Player.Show(), "timerText: (\\S+)").Groups[1].Value).TotalSeconds;
+            Assert.InRange(shown, left - 33, left - 29);
         }
 
         [Fact]
@@ -84,11 +95,14 @@ namespace Game.Tests
             var screen = Play.Run("tap frame:0", "wait 2", "show");
             Assert.Contains("popups: GiftPopup", screen);
             Assert.Contains("giftPopup/title: Golden chest", screen);
-            Assert.Contains("0:empty", Play.Board());
             var xp = Play.Data.XP;
+            Play.Run("wait 11");
+            Assert.StartsWith("0:gift 1", Play.Board());
             Play.Run("click GiftPopup.CloseButtonOn", "wait 2");
             Assert.StartsWith("0:gnome 2", Play.Board());
             Assert.True(Play.Data.XP > xp);
+            Play.Run("drag frame:1 frame:0", "wait 1");
+            Assert.StartsWith("0:gnome 3 | 1:empty", Play.Board());
         }
 
         [Fact]

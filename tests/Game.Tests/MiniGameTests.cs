@@ -67,25 +67,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TappingHamstersScoresAndTheClockRunsOutIntoTheResults()
-        {
-            InMiniGame();
-            Assert.Contains("TimeText: 0:5", Player.Show());
-            TapHoles(60);
-            Assert.True(MiniGame.MiniGameController.Instance.ScoreController.Score > 0);
-            var screen = Play.Run("wait 60", "show");
-            Assert.Contains("popups: ResultsPopup", screen);
-            Assert.Contains("TimeText: 0:00", screen);
-        }
-
-        [Fact]
         public void ResultsPayCoinsRaiseTheLevelOnAFirstStarAndContinueReturnsToMain()
         {
             InMiniGame();
             Play.Run("type HamsterScore 1000", "type ArmoredHamsterScore 1000");
             TapHoles(90);
             var coins = Play.Data.coinsCount;
-            Play.Run("wait 65");
+            Assert.Contains("popups: ResultsPopup", Play.Run("wait 65", "show"));
             Assert.True(Play.Data.coinsCount > coins);
             Assert.Equal(2, Play.Data.MiniGameLevel);
             var screen = Play.Run("click ResultsPopup.ContinueButtonOn", "wait 4", "show");

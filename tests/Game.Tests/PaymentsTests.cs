@@ -151,6 +151,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHoldWhoseReleaseFillsTheBoardCountsOnce()
+        {
+            Play.PastTutorialStart();
+            Play.Data.isFreeFastForwardUnlocked = true;
+            Play.Data.freeFastForwardCount = 3;
+            var generator = GameController.instance.packageGenerator;
+            Engine.Run(() =>
+            {
+                while (GameController.instance.frameManager.frames.FindAll(f => f.IsEmpty).Count > 1)
+                    generator.CreatePackage(Items.PackageType.CHEST, 1, -1);
+            });
+            Play.Run("down Barrel");
+            Thread.Sleep(1100);
+            typeof(PackageGenerator).GetField("progress", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(generator, PackageGenerator.progressCount);
+            Play.Run("up Barrel", "wait 1");
+            Assert.DoesNotContain("empty", Play.Board());
+            Assert.Equal(4, Play.Data.freeFastForwardCount);
+        }
+
+        [Fact]
         public void StarterPackStartsAtLevelFiveWithItsCountdownAndGoesToTheStore()
         {
             Play.PastTutorialStart();

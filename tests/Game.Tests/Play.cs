@@ -55,6 +55,7 @@ namespace Game.Tests
             UserData data;
             using (var ms = new MemoryStream(bytes)) data = (UserData)formatter.Deserialize(ms);
             data.saveTime = DateTime.Now.AddSeconds(-seconds).ToBinary().ToString();
+            if (long.TryParse(data.giftTime, out long giftTime)) data.giftTime = DateTime.FromBinary(giftTime).AddSeconds(-seconds).ToBinary().ToString();
             using (var ms = new MemoryStream())
             {
                 formatter.Serialize(ms, data);

@@ -105,12 +105,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ResetAllDataClearsTheProgressSoTheNextRunIsAFirstLaunch()
+        public void ResetAllDataStartsOverAsAFirstLaunch()
         {
             var dir = Play.PastTutorialStart();
-            Play.Run("click GameController.ShowSettingsPopup", "wait 1", "click SettingsPopup.ResetAllData", "wait 1", "quit");
-            Player.Boot(dir);
+            Play.Run("click GameController.ShowSettingsPopup", "wait 1", "click SettingsPopup.ResetAllData", "wait 5");
             Assert.Contains("popups: GDPRPopup", Player.Show());
+            var screen = Play.Run("click GDPRPopup.Accept", "wait 1", "show");
+            Assert.Contains("TutorialText: Welcome to the mine!", screen);
+            Assert.Contains("board: 0:empty | 1:empty", screen);
+            Play.Run("wait 2", "quit");
+            Player.Boot(dir);
             Assert.Contains("0:empty | 1:empty", Play.Board());
         }
 
@@ -125,11 +129,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NoRemindersWhileNotificationsAreSwitchedOff()
+        public void SwitchingNotificationsOffCancelsTheScheduledAndSchedulesNoMore()
         {
             Play.PastTutorialStart();
-            Play.Run("click GameController.ShowSettingsPopup", "wait 1", "click SettingsPopup.NotificationsToggle", "click SettingsPopup.CloseButtonOn", "wait 1");
             NotificationManager.Scheduled.Clear();
+            Play.Run("focus off", "focus on");
+            Assert.NotEmpty(NotificationManager.Scheduled);
+            Play.Run("click GameController.ShowSettingsPopup", "wait 1", "click SettingsPopup.NotificationsToggle", "click SettingsPopup.CloseButtonOn", "wait 1");
+            Assert.Empty(NotificationManager.Scheduled);
             Play.Run("focus off", "focus on");
             Assert.Empty(NotificationManager.Scheduled);
         }
@@ -156,13 +163,14 @@ namespace Game.Tests
             Play.Run("wait 11", "tap frame:0", "wait 1");
             Engine.Run(() => GameController.instance.frameManager.frames[0].Gnome.LevelUp(6));
             Play.Run("wait 1", "click UnlockGnomePopup.CloseButtonOn", "wait 2");
-            Assert.Contains("TutorialTextYellow", Player.Show());
+            Assert.Contains("TutorialBannerYellow/TutorialTextYellow: Mini-game unlocked!", Player.Show());
+            Assert.Contains("TutorialBannerYellow/TutorialTextWhite: Whack the hamsters", Player.Show());
             Play.Run("click GameController.ShowMiniGameSlider", "wait 2");
             Assert.Equal(9, Play.Data.tutorialIndex);
             Play.Run("click MiniGameSlider.CloseButtonOn", "wait 1");
             Engine.Run(() => GameController.instance.frameManager.frames[0].Gnome.LevelUp(2));
             Play.Run("wait 1", "click UnlockGnomePopup.CloseButtonOn", "wait 2");
-            Assert.Contains("TutorialTextYellow", Player.Show());
+            Assert.Contains("TutorialTextYellow: Gnome book unlocked!", Player.Show());
             Play.Run("click GameController.ShowGnomeBookPopup", "wait 3");
             Assert.Equal(10, Play.Data.tutorialIndex);
             Assert.Contains("TutorialText: Upgrade this gnome to mine more.", Player.Show());

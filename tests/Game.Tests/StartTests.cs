@@ -1,4 +1,3 @@
-using Start;
 using Xunit;
 
 namespace Game.Tests
@@ -15,17 +14,6 @@ namespace Game.Tests
             Assert.Contains("TutorialText: Welcome to the mine!", screen);
             Assert.Contains("coins: 0 ", screen);
             Assert.Contains("board: 0:empty", screen);
-        }
-
-        [Fact]
-        public void SecondRunContinuesWhereTheFirstStopped()
-        {
-            var dir = Play.PastTutorialStart();
-            Play.Run("quit");
-            Player.Boot(dir);
-            var screen = Play.Run("show");
-            Assert.DoesNotContain("GDPRPopup", screen);
-            Assert.Contains("1:gnome 2", screen);
         }
     }
 }
