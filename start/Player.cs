@@ -81,11 +81,11 @@ namespace Start
                 case "show": return Show();
                 case "wait": Wait(float.Parse(parts[1], CultureInfo.InvariantCulture)); break;
                 case "click": Engine.Run(() => result = Click(parts[1], parts.Length > 2 ? parts[2] : null)); Frame(); break;
-                case "tap": Touch(parts[1], parts[1]); break;
-                case "drag": Touch(parts[1], parts[2]); break;
-                case "down": Pointer(parts[1], EventTriggerType.PointerDown); break;
-                case "up": Pointer(parts[1], EventTriggerType.PointerUp); break;
-                case "type": Engine.Run(() => TypeText(parts[1], parts.Length > 2 ? parts[2] : "")); Frame(); break;
+                case "tap": return Touch(parts[1], parts[1]);
+                case "drag": return Touch(parts[1], parts.Length > 2 ? parts[2] : parts[1]);
+                case "down": return Pointer(parts[1], EventTriggerType.PointerDown);
+                case "up": return Pointer(parts[1], EventTriggerType.PointerUp);
+                case "type": Engine.Run(() => result = TypeText(parts[1], parts.Length > 2 ? parts[2] : "")); Frame(); break;
                 case "focus":
                     Engine.Run(() => Engine.SendToAll("OnApplicationFocus", parts[1] == "on"));
                     Engine.Run(() => Engine.SendToAll("OnApplicationPause", parts[1] != "on"));
@@ -123,8 +123,11 @@ namespace Start
             }
             var type = FindType(typeName);
             if (type == null) return "no type " + typeName;
+            if (method.EndsWith("Success") || typeof(PremiumMembershipController).IsAssignableFrom(type) && method.Contains("Subscribe"))
+                return $"{typeName}.{method} is the store's answer to a paid purchase: buy through the store";
             var list = Active(type);
-            if (index >= list.Count) list = Engine.AllObjects().SelectMany(g => g.GetComponents<Component>()).Where(type.IsInstanceOfType).ToList();
+            if (index >= list.Count) list = Engine.AllObjects().Where(g => !Wiring.IsTemplate(g))
+                .SelectMany(g => g.GetComponents<Component>()).Where(type.IsInstanceOfType).ToList();
             if (index >= list.Count) return $"no {typeName}[{index}]";
             var m = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.Static)
                 .Where(x => x.Name == method).OrderBy(x => Math.Abs(x.GetParameters().Length - (arg == null ? 0 : 1))).FirstOrDefault();
@@ -143,44 +146,55 @@ namespace Start
             return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
         }
 
-        static void TypeText(string name, string text)
+        static string TypeText(string name, string text)
         {
             var field = Active(typeof(InputField)).Cast<InputField>().FirstOrDefault(f => f.name == name);
-            if (field == null) return;
+            if (field == null) return name + " is not on the screen";
             field.text = text;
             field.onEndEdit.Invoke(text);
+            return "";
         }
 
-        static void Pointer(string name, EventTriggerType type)
+        static string Pointer(string name, EventTriggerType type)
         {
-            Engine.Run(() =>
-            {
-                var trigger = Active(typeof(EventTrigger)).Cast<EventTrigger>().FirstOrDefault(t => t.name == name);
-                if (trigger == null) return;
-                var data = new PointerEventData(EventSystem.current) { pointerCurrentRaycast = new RaycastResult { gameObject = trigger.gameObject } };
-                trigger.Fire(type, data);
-            });
+            var trigger = Active(typeof(EventTrigger)).Cast<EventTrigger>().FirstOrDefault(t => t.name == name);
+            if (trigger == null) return name + " is not on the screen";
+            var data = new PointerEventData(EventSystem.current) { pointerCurrentRaycast = new RaycastResult { gameObject = trigger.gameObject } };
+            Engine.Run(() => trigger.Fire(type, data));
             Frame();
+            return "";
         }
 
-        /// <summary>Where a target is on the screen: frame:N is the N-th board frame, else a GameObject's name.</summary>
-        public static Vector2 ScreenPoint(string target)
+        /// <summary>
+        /// Where a target is on the screen, or null when it isn't there: frame:N is the frame that
+        /// `show` numbers N (past the open frames, a locked one), else an active GameObject's name.
+        /// </summary>
+        public static Vector2? ScreenPoint(string target)
         {
-            var cam = Camera.main;
-            Transform t;
-            if (target.StartsWith("frame:"))
-                t = GameController.instance != null ? GameController.instance.frameManager.frames[int.Parse(target.Substring(6))].transform
-                    : MiniGame.MiniGameController.Instance.Frames.GetComponentsInChildren<MiniGame.MiniFrame>()[int.Parse(target.Substring(6))].transform;
-            else t = Engine.AllObjects().First(g => g.activeInHierarchy && g.name == target).transform;
+            var t = Target(target);
+            if (t == null) return null;
             if (t is RectTransform) return new Vector2(t.position.x + Screen.width / 2f, t.position.y + Screen.height / 2f);
-            return cam.WorldToScreenPoint(t.position);
+            return (Vector2)Camera.main.WorldToScreenPoint(t.position);
+        }
+
+        static Transform Target(string target)
+        {
+            if (!target.StartsWith("frame:"))
+                return Engine.AllObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == target)?.transform;
+            if (!int.TryParse(target.Substring(6), out int n) || n < 0) return null;
+            var frames = GameController.instance != null
+                ? GameController.instance.frameManager.frames.Concat(GameController.instance.frameManager.waitingFrames).Cast<Component>().ToList()
+                : MiniGame.MiniGameController.Instance.Frames.GetComponentsInChildren<MiniGame.MiniFrame>().Cast<Component>().ToList();
+            return n < frames.Count ? frames[n].transform : null;
         }
 
         /// <summary>A touch: it begins on the first target, moves to the second over several frames, and ends there.</summary>
-        static void Touch(string from, string to)
+        static string Touch(string from, string to)
         {
-            var a = ScreenPoint(from);
-            var b = ScreenPoint(to);
+            var start = ScreenPoint(from);
+            var end = ScreenPoint(to);
+            if (start == null || end == null) return (start == null ? from : to) + " is not on the screen";
+            Vector2 a = start.Value, b = end.Value;
             Input.QueueTouches(new UnityEngine.Touch { fingerId = 0, position = a, phase = TouchPhase.Began });
             Frame();
             if (from != to)
@@ -200,6 +214,7 @@ namespace Start
             Input.QueueTouches(new UnityEngine.Touch { fingerId = 0, position = b, phase = TouchPhase.Ended });
             Frame();
             Frame();
+            return "";
         }
 
         // ---- the screen as text ----
@@ -209,8 +224,11 @@ namespace Start
             sb.AppendLine("scene: " + string.Join(" + ", Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name)));
             var popups = Active(typeof(UI.Popup)).Select(p => p.GetType().Name).Concat(Active(typeof(UI.GDPRPopup)).Select(p => "GDPRPopup")).Distinct().ToList();
             sb.AppendLine("popups: " + (popups.Count == 0 ? "none" : string.Join(", ", popups)));
-            foreach (var text in Active(typeof(Text)).Cast<Text>())
-                if (!string.IsNullOrEmpty(text.text)) sb.AppendLine($"text {text.transform.Path}: {text.text.Replace("\n", " ")}");
+            foreach (var c in Active(typeof(Component)))
+                if (c is Text text && !string.IsNullOrEmpty(text.text)) sb.AppendLine($"text {text.transform.Path}: {text.text.Replace("\n", " ")}");
+                else if (c is Button button && !button.interactable) sb.AppendLine($"button {button.transform.Path}: off");
+            var hand = HandTarget();
+            if (hand != null) sb.AppendLine("hand: " + hand);
             if (GameController.instance != null && SceneManager.GetActiveScene().name == "main")
             {
                 var data = DataManager.instance.userData;
@@ -222,6 +240,34 @@ namespace Start
                 sb.AppendLine("board: " + string.Join(" | ", board));
             }
             return sb.ToString();
+        }
+
+        /// <summary>What a tutorial hand on screen points at: a tutorial step's object, the hints' merge pair, chest or barrel.</summary>
+        static string HandTarget()
+        {
+            var game = GameController.instance;
+            if (game == null) return null;
+            var tutorial = game.tutorialManager;
+            if (tutorial.tutorialHandBarel.gameObject.activeInHierarchy) return game.packageGenerator.barrel.name;
+            if (tutorial.tutorialHand.gameObject.activeInHierarchy) return Named(((GameObject)Field(tutorial, "tutorialObject")).transform);
+            var hints = tutorial.HintsTutorial;
+            if (!hints.HandRectTransform.gameObject.activeInHierarchy) return null;
+            var pair = (List<Gnome>)Field(hints, "_mergeGnomeList");
+            if (pair != null && pair.Count >= 2)
+            {
+                int from = pair[0] == hints.LevelUpGnome ? 0 : 1;
+                return Named(pair[from].frame.transform) + " -> " + Named(pair[1 - from].frame.transform);
+            }
+            var chests = (List<Package>)Field(hints, "_chestList");
+            return chests != null && chests.Count > 0 ? Named(chests[0].frame.transform) : game.packageGenerator.barrel.name;
+        }
+
+        static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+        static string Named(Transform t)
+        {
+            int i = GameController.instance.frameManager.frames.FindIndex(f => f.transform == t);
+            return i >= 0 ? "frame:" + i : t.name;
         }
     }
 }

@@ -16,7 +16,9 @@ namespace Start
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                var output = Player.Execute(line);
+                string output;
+                try { output = Player.Execute(line); }
+                catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException) { output = "incomplete command: " + line; }
                 if (output.Length > 0) Console.Write(output.EndsWith("\n") ? output : output + "\n");
                 if (line.Trim() == "quit") return 0;
             }

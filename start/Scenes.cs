@@ -151,7 +151,8 @@ namespace Start
             coin.SetActive(false);
 
             w.Fill();
-            SettingsLanguages(gc);
+            Settings(gc);
+            SubscriptionModes(gc.SubscriptionPopup);
         }
 
         static void Board(Wiring w)
@@ -191,7 +192,10 @@ namespace Start
             var gnome = prefab.AddComponent<Gnome>();
             prefab.AddComponent<SpriteRenderer>();
             prefab.AddComponent<BoxCollider2D>().size = new Vector2(1.6f, 1.6f);
+            // On the body, where the finger holds a gnome placed on a frame (Gnome.SetFrame), so a drop
+            // is caught by the frame under the finger alone.
             var trigger = Wiring.Node("Trigger", prefab.transform);
+            trigger.transform.localPosition = new Vector3(0.1f, 0.71f, 0);
             trigger.tag = "GnomeTrigger";
             var tc = trigger.AddComponent<BoxCollider2D>();
             tc.isTrigger = true;
@@ -284,13 +288,32 @@ namespace Start
             tm.HintsTutorial.HandRectTransform = (RectTransform)Wiring.Make<Image>("Hand", tm.HintsTutorial.transform).transform;
         }
 
-        /// <summary>The language list's button template sits, inactive, inside its content.</summary>
-        static void SettingsLanguages(GameController gc)
+        /// <summary>
+        /// The settings' links (placeholder addresses), and the language dropdown: a closed panel
+        /// holding the buttons' content, whose button template sits, inactive, inside it.
+        /// </summary>
+        static void Settings(GameController gc)
         {
             var settings = gc.settingsPoppup;
-            if (settings == null || settings.LanguageButtonItemPrefab == null) return;
+            settings.FaceBookURL = "https://facebook.example/studio";
+            settings.InstagramURL = "https://instagram.example/studio";
+            settings.TwitterURL = "https://twitter.example/studio";
+            settings.GamePlayMarketURL = "https://store.example/gnomes";
+            settings.LanguagesButtonsContent.SetParent(settings.LanguagesRectTransform, false);
+            settings.LanguagesRectTransform.gameObject.SetActive(false);
             settings.LanguageButtonItemPrefab.transform.SetParent(settings.LanguagesButtonsContent, false);
             settings.LanguageButtonItemPrefab.gameObject.SetActive(false);
+        }
+
+        /// <summary>Each mode's texts sit under that mode's object, so only the mode shown is on screen.</summary>
+        static void SubscriptionModes(SubscriptionPopup popup)
+        {
+            foreach (var c in new Component[] { popup.TryForFreeText, popup.TitleTextRectTransform, popup.BossImageBoxRectTransform, popup.ContentViewRectTransform,
+                popup.FreeButtonRectTransform, popup.BlueButtonOneRectTransform, popup.BlueButtonTwoRectTransform })
+                c.transform.SetParent(popup.SubscriptionModeGameObject.transform, false);
+            foreach (var c in new Component[] { popup.TimerText, popup.BuyButtonPriceText, popup.LimitedTimeOfferGameObject.transform })
+                c.transform.SetParent(popup.PackModeGameObject.transform, false);
+            popup.LimitedTimeOfferCoinText.transform.SetParent(popup.LimitedTimeOfferGameObject.transform, false);
         }
 
         // ---- mini ----

@@ -43,9 +43,14 @@ namespace Start
         readonly HashSet<Component> filled = new HashSet<Component>();
         public readonly GameObject Prefabs;
 
+        const string TemplatesHolder = " prefab templates";
+
+        /// <summary>A prefab template: no player's touch reaches it.</summary>
+        public static bool IsTemplate(GameObject go) => go.transform.root.name.EndsWith(TemplatesHolder);
+
         public Wiring(string scene)
         {
-            Prefabs = new GameObject(scene + "Prefabs");
+            Prefabs = new GameObject(scene + TemplatesHolder);
             Prefabs.SetActive(false);
         }
 

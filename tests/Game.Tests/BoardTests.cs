@@ -48,7 +48,7 @@ namespace Game.Tests
             Play.PastTutorialStart();
             Play.Run("drag frame:1 frame:3");
             Assert.StartsWith("0:empty | 1:empty | 2:empty | 3:gnome 2", Play.Board());
-            Play.Run("drag frame:3 Main Camera");
+            Play.Run("drag frame:3 frame:7");
             Assert.Contains("3:gnome 2", Play.Board());
             Play.Run("wait 10", "tap frame:0");
             Play.Run("drag frame:0 frame:3");
@@ -56,6 +56,19 @@ namespace Game.Tests
             Play.Run("wait 11", "tap frame:1", "drag frame:1 frame:3");
             Assert.StartsWith("0:gnome 2 | 1:empty | 2:empty | 3:gnome 2", Play.Board());
             Assert.Equal(2, Play.Data.XP);
+        }
+
+        [Fact]
+        public void OnATwoRowBoardADropLandsOnTheNamedFrame()
+        {
+            Play.PastTutorialStart();
+            UnityEngine.Engine.Run(() =>
+            {
+                for (int i = 0; i < 4; i++) GameController.instance.frameManager.AddFrame();
+                foreach (var frame in new[] { 2, 3, 7 }) GameController.instance.factory.CreateGnome(2, frame);
+            });
+            Play.Run("drag frame:2 frame:3");
+            Assert.StartsWith("0:empty | 1:gnome 2 | 2:empty | 3:gnome 3 | 4:empty | 5:empty | 6:empty | 7:gnome 2 | 8:locked", Play.Board());
         }
 
         [Fact]

@@ -73,7 +73,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void UnpaidPurchaseGrantsNothingAndHidesLoading()
+        public void UnpaidPurchaseGrantsNothingAndHidesLoadingAndNoClickReachesThePaidAnswer()
         {
             Play.PastTutorialStart();
             var screen = Play.Run("click GameController.ShowMarket", "wait 1", "show");
@@ -84,6 +84,9 @@ namespace Game.Tests
             Assert.False(Play.Data.HasPermanent2x);
             Assert.Equal(1, Play.Data.coinXer);
             Assert.False(GameController.instance.loadingPopup.activeSelf);
+            Play.Run("click Shop.Permanent2XSuccess", "click Shop.GetAllItemsSuccess", "click PremiumMembershipController.SubscribeToPremium", "wait 1");
+            Assert.False(Play.Data.HasPermanent2x);
+            Assert.False(Play.Data.IsPremiumMember);
         }
 
         [Fact]
@@ -178,7 +181,7 @@ namespace Game.Tests
             Engine.Run(() => GameController.instance.UpdateXP(140));
             var screen = Play.Run("wait 2", "show");
             Assert.Contains("popups: SubscriptionPopup", screen);
-            Assert.Contains("SubscriptionPopup/TimerText: 23:59:5", screen);
+            Assert.Contains("PackModeGameObject/TimerText: 23:59:5", screen);
             Play.Run("click SubscriptionPopup.BuyPackButtonOn", "wait 1");
             Assert.Contains(Purchaser.STARTER_PACKAGE, Store.Requests);
             Assert.InRange(Play.Data.starterPackTime, 86390, 86400);
@@ -198,7 +201,7 @@ namespace Game.Tests
             var screen = Play.Run("click WelcomeBackPopup.CloseButtonOn", "wait 2", "show");
             Assert.Contains("popups: SubscriptionPopup", screen);
             Assert.True(Play.Data.limitedOfferPackShown);
-            Assert.Contains("SubscriptionPopup/TimerText: 23:59:5", screen);
+            Assert.Contains("PackModeGameObject/TimerText: 23:59:5", screen);
             Play.Run("click SubscriptionPopup.BuyPackButtonOn", "wait 1");
             Assert.Contains(Purchaser.LIMITED_TIME_OFFER_CHEAP_WITH_ADS, Store.Requests);
         }

@@ -95,13 +95,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SettingsLinksAreOpenedAndRestoreAsksTheStore()
+        public void SettingsLinksOpenTheirAddresses()
         {
             Play.PastTutorialStart();
             Application.OpenedUrls.Clear();
-            Play.Run("click GameController.ShowSettingsPopup", "wait 1", "click SettingsPopup.RateUs", "click SettingsPopup.OpenFacebook", "click SettingsPopup.MailToSupport", "click SettingsPopup.RestorePurchases", "wait 1");
-            Assert.Equal(3, Application.OpenedUrls.Count);
-            Assert.StartsWith("mailto:", Application.OpenedUrls[2]);
+            Play.Run("click GameController.ShowSettingsPopup", "wait 1", "click SettingsPopup.RateUs", "click SettingsPopup.OpenFacebook", "click SettingsPopup.MailToSupport");
+            Assert.Equal("https://store.example/gnomes", Application.OpenedUrls[0]);
+            Assert.Equal("https://facebook.example/studio", Application.OpenedUrls[1]);
+            Assert.StartsWith("mailto:support@studio.example?subject=", Application.OpenedUrls[2]);
         }
 
         [Fact]
