@@ -75,6 +75,10 @@ namespace Start
         {
             var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return "";
+            if (parts.Length < 2 && parts[0] != "show" && parts[0] != "quit"
+                || parts[0] == "wait" && !float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out _)
+                || parts[0] == "click" && !ClickTarget.IsMatch(parts[1]))
+                return "incomplete command: " + line;
             string result = "";
             switch (parts[0])
             {
@@ -110,6 +114,8 @@ namespace Start
         public static List<Component> Active(Type t) =>
             Engine.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Component>()).Where(t.IsInstanceOfType).ToList();
 
+        static readonly System.Text.RegularExpressions.Regex ClickTarget = new System.Text.RegularExpressions.Regex(@"^[\w.]+(\[\d+\])?\.\w+$");
+
         static string Click(string target, string arg)
         {
             int dot = target.LastIndexOf('.');
@@ -133,7 +139,9 @@ namespace Start
                 .Where(x => x.Name == method).OrderBy(x => Math.Abs(x.GetParameters().Length - (arg == null ? 0 : 1))).FirstOrDefault();
             if (m == null) return $"no method {typeName}.{method}";
             var ps = m.GetParameters();
-            var args = ps.Select((p, i) => i == 0 && arg != null ? Convert(arg, p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null).ToArray();
+            object[] args;
+            try { args = ps.Select((p, i) => i == 0 && arg != null ? Convert(arg, p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null).ToArray(); }
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException || e is OverflowException) { return $"{arg} is no argument of {typeName}.{method}"; }
             try { m.Invoke(m.IsStatic ? null : list[index], args); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
             return "";

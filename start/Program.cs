@@ -16,9 +16,7 @@ namespace Start
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                string output;
-                try { output = Player.Execute(line); }
-                catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException) { output = "incomplete command: " + line; }
+                var output = Player.Execute(line);
                 if (output.Length > 0) Console.Write(output.EndsWith("\n") ? output : output + "\n");
                 if (line.Trim() == "quit") return 0;
             }
