@@ -156,8 +156,8 @@ public class UserData
         bool.TryParse(data.Child("isFreeTapToMergeUnlocked").GetRawJsonValue(), out isFreeTapToMergeUnlocked);
         bool.TryParse(data.Child("isFreeFastForwardUnlocked").GetRawJsonValue(), out isFreeFastForwardUnlocked);
 
-        // Same quote stripping as coinsCount.
-        decimal.TryParse(data.Child("starterPackCoinsCount").GetRawJsonValue().Trim(new char[] { '"' }), out starterPackCoinsCount);
+        // Same quote stripping as coinsCount. A record older than this field has none and reads 0.
+        decimal.TryParse(data.Child("starterPackCoinsCount").GetRawJsonValue()?.Trim(new char[] { '"' }), out starterPackCoinsCount);
 
         bool.TryParse(data.Child("HasGetAllItem").GetRawJsonValue(), out HasGetAllItem);
         bool.TryParse(data.Child("HasBetterBarrel").GetRawJsonValue(), out HasBetterBarrel);
@@ -272,25 +272,25 @@ public class UserData
             }
         }
 
-        // Unlike the maps above, a failure while reading this list is swallowed, and the list is
-        // left empty.
+        // Each gift is saved as its own JSON object text in a list. Unlike the maps above, a failure
+        // while reading this list is logged and the gifts read so far are kept.
         if (data.Child("giftsInFrames").Exists)
         {
             giftsInFrames = new List<GiftData>();
             try
             {
-                var itemList = JsonUtility.FromJson<List<object>>(data.Child("giftsInFrames").Value.ToString());
+                var itemList = Json.Deserialize(data.Child("giftsInFrames").Value.ToString()) as List<object>;
                 if (itemList != null)
                 {
                     foreach (var item in itemList)
                     {
-                        giftsInFrames.Add(item as GiftData);
+                        giftsInFrames.Add(JsonUtility.FromJson<GiftData>(item.ToString()));
                     }
                 }
             }
-            catch
+            catch (System.Exception e)
             {
-
+                Debug.LogException(e);
             }
             Debug.Log("gifts in frames = " + giftsInFrames);
         }

@@ -261,17 +261,13 @@ namespace Manager
 							userData.sessionCount++;
 						}
 					}
-					catch
+					catch (Exception e)
 					{
-						Debug.Log("binary formatter");
-						var p = binaryFormatter.Deserialize(stream);
-						Debug.Log("binary formatter after deserialize " + p.GetType());
-						Type type = p.GetType();
-						var fields = type.GetFields();
-						foreach (var field in fields)
-						{
-							Debug.Log(field.Name);
-						}
+						// A save that no longer reads counts as none: the game starts as new and the
+						// cloud copy, if any, is offered.
+						Debug.Log("binary formatter " + e.Message);
+						GameController.saveTime = DateTime.Now;
+						return false;
 					}
 
 					if (long.TryParse(userData.saveTime, out long result))

@@ -38,22 +38,23 @@ namespace Manager
         private static Dictionary<string, List<Action>> registeringActionsMap = new Dictionary<string, List<Action>>();
 
         /// <summary>
-        /// Null or empty names are ignored. A duplicate action is skipped only when the pending
-        /// list for this name already exists; the first pending registration for a name is added
-        /// without checking the live list.
+        /// Null or empty names are ignored. A duplicate action is skipped: one already pending, or
+        /// one live for this name that is not queued for removal.
         /// </summary>
         public static void RegisterListener(string eventName, Action action)
         {
             if (string.IsNullOrEmpty(eventName))
                 return;
 
+            bool isLive = actions.ContainsKey(eventName) && actions[eventName].Contains(action)
+                && !removingActions.Contains(eventName)
+                && !(removingActionsMap.ContainsKey(eventName) && removingActionsMap[eventName].Contains(action));
             if (registeringActionsMap.ContainsKey(eventName))
             {
-                if (!registeringActionsMap[eventName].Contains(action)
-                    && (!actions.ContainsKey(eventName) || !actions[eventName].Contains(action)))
+                if (!registeringActionsMap[eventName].Contains(action) && !isLive)
                     registeringActionsMap[eventName].Add(action);
             }
-            else
+            else if (!isLive)
             {
                 List<Action> temp = new List<Action>();
                 temp.Add(action);

@@ -166,7 +166,8 @@ namespace Manager
 
         void SignInWithCredentialAsyncAndroid()
         {
-            // This continuation may run off the main thread.
+            // The continuations come back to the main thread, where scenes, objects and coroutines
+            // may be touched.
             FirebaseApp.CheckAndFixDependenciesAsync().ContinueWith(taskFixed =>
             {
                 var dependencyStatus = taskFixed.Result;
@@ -179,7 +180,7 @@ namespace Manager
                     FirebaseAuth auth = FirebaseAuth.DefaultInstance;
                     Credential credential = PlayGamesAuthProvider.GetCredential(authCode);
                     auth.SignInWithCredentialAsync(credential)
-                        .ContinueWith(SetAuthenticationResult);
+                        .ContinueWith(SetAuthenticationResult, TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 else
                 {
@@ -188,18 +189,18 @@ namespace Manager
                         dependencyStatus, string.IsNullOrEmpty(authCode) ? "<empty>" : "<hidden>"));
                     StartGame();
                 }
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         void SignInAnonymouslyAsyncIOS()
         {
             FirebaseAuth.DefaultInstance.SignInAnonymouslyAsync()
-                .ContinueWith(SetAuthenticationResult);
+                .ContinueWith(SetAuthenticationResult, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         /// <summary>
-        /// Runs as a task continuation. Local data wins: with a local save the game starts straight
-        /// away and the cloud is not read.
+        /// Runs as a task continuation on the main thread. Local data wins: with a local save the game
+        /// starts straight away and the cloud is not read.
         /// </summary>
         void SetAuthenticationResult(Task<FirebaseUser> task)
         {
@@ -276,7 +277,7 @@ namespace Manager
                 SetProgressValue();
 
                 // Tutorial step 5 marks it finished; the same threshold gates saving and restore.
-                ShowTutorial = !HasLocalData || DataManager.instance.userData.tutorialIndex < 5;
+                ShowTutorial = DataManager.instance.userData.tutorialIndex < 5;
                 AnalyticsTracker.Instance.TrackSceneClose();
                 DevToDev.Analytics.CustomEvent("$Game_start");
                 AppsFlyer.trackRichEvent("Game launch", new Dictionary<string, string> { });
@@ -362,7 +363,8 @@ namespace Manager
             user.Child("gnomesInFrames").SetValueAsync(Json.Serialize(data.gnomesInFrames));
             user.Child("chestsInFrames").SetValueAsync(Json.Serialize(data.chestsInFrames));
             user.Child("isGiftsInFrames").SetValueAsync(Json.Serialize(data.isGiftsInFrames));
-            user.Child("giftsInFrames").SetValueAsync(Json.Serialize(data.giftsInFrames));
+            // MiniJSON writes an object as its type name, so each gift goes as its own JSON text.
+            user.Child("giftsInFrames").SetValueAsync(Json.Serialize(data.giftsInFrames.ConvertAll(gift => JsonUtility.ToJson(gift))));
             user.Child("shopGnomeCosts").SetValueAsync(Json.Serialize(data.shopGnomeCosts));
             user.Child("gnomeUpgradeByLevel").SetValueAsync(Json.Serialize(data.gnomeUpgradeByLevel));
             user.Child("gnomeUpgradedByFreeButton").SetValueAsync(Json.Serialize(data.gnomeUpgradedByFreeButton));
@@ -380,7 +382,7 @@ namespace Manager
                 {
                     _isSendingData = false;
                     Debug.Log("log in continue with task");
-                    if (t.IsCompleted)
+                    if (t.Status == TaskStatus.RanToCompletion)
                     {
                         Debug.Log("Gnomes -> SaveData IsCompleted ");
                     }
@@ -423,7 +425,7 @@ namespace Manager
                 .GetValueAsync().ContinueWith(task =>
                 {
                     _taskHasReturned = true;
-                    if (task != null && task.Result != null && !task.IsFaulted)
+                    if (task != null && !task.IsFaulted && task.Result != null)
                     {
                         DataSnapshot snapshot = task.Result;
                         if (snapshot.Value != null)
@@ -431,7 +433,7 @@ namespace Manager
                             _hideSyncIndicator = true;
                             var data = new UserData(snapshot);
 
-                            // Reading runs off the main thread; the scene and game controller
+                            // The read returns on the main thread; the scene and game controller
                             // checks below depend on where the player is when it returns.
                             ShowTutorial = data.tutorialIndex < 5;
 
@@ -471,7 +473,7 @@ namespace Manager
                             GameController.instance.SyncIndicator.SetActive(false);
                         StartGame();
                     }
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         private static string GetPlatformName()

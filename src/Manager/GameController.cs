@@ -1052,7 +1052,11 @@ namespace Manager
                 DataManager.instance.userData.isGiftsInFrames = new Dictionary<string, bool>(); 
             }
 
-            Dictionary<string, bool> giftsKeys = DataManager.instance.userData.isGiftsInFrames;
+            // The reward flags are cleared before the rebuild, as the chests are. SavePackageInFrame
+            // adds them back as packages are saved, and a chest whose package is still on its frame
+            // keeps its flag.
+            Dictionary<string, bool> giftsKeys = new Dictionary<string, bool>(DataManager.instance.userData.isGiftsInFrames);
+            DataManager.instance.userData.isGiftsInFrames.Clear();
 
             foreach (var item in tempDictionary)
             {
@@ -1072,12 +1076,13 @@ namespace Manager
                     else
                     {
                         chestsInFrames.Add(item.Key, item.Value);
+                        if (giftsKeys.ContainsKey(item.Key))
+                        {
+                            DataManager.instance.userData.isGiftsInFrames.Add(item.Key, giftsKeys[item.Key]);
+                        }
                     }
                 }
             }
-            // The reward flags are cleared after the rebuild. SavePackageInFrame adds them back as
-            // packages are saved.
-            DataManager.instance.userData.isGiftsInFrames.Clear();
         }
 
         public void FillGeneratedChests()
@@ -1090,7 +1095,7 @@ namespace Manager
                 // at the frame count. Example: 95 seconds away with progressCount 10 gives 9
                 // chests on a 12-frame board and 12 after an hour. If saveTime was never set it is
                 // DateTime.MinValue and the span is huge, so the cap is what limits it.
-                for (int i = 0; i < Math.Min(frameManager.frames.Count, (int)timeSpan.TotalSeconds / PackageGenerator.progressCount); i++)
+                for (int i = 0; i < Math.Min(frameManager.frames.Count, (long)timeSpan.TotalSeconds / PackageGenerator.progressCount); i++)
                 {
                     packageGenerator.GenerateChest();
                 }
@@ -1373,7 +1378,7 @@ namespace Manager
 
             // After more than two minutes the earnings go through the welcome popup instead of
             // straight into coinsCount. If that popup cannot be shown (tutorial still running,
-            // another popup open, or a tutorial pending) the amount is not added anywhere here.
+            // another popup open, or a tutorial pending) the amount goes straight into coinsCount.
             if (timeSpanInSeconds > 120)
             {
                 if (this.tutorialManager.index > 4 && !this.welcomePopup.gameObject.activeSelf && !this.doubledPopup.gameObject.activeSelf && !this._showMiniGameTutorial && !this._showGnomeUpgradeTutorial)
@@ -1385,6 +1390,10 @@ namespace Manager
 
                     this.AbTestingManager.Load();
                     this.ShowWelcomePopup(offlineEarnedAmount);
+                }
+                else
+                {
+                    DataManager.instance.userData.coinsCount += offlineEarnedAmount;
                 }
             }
             else

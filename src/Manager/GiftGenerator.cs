@@ -145,9 +145,9 @@ namespace Manager {
     }
 
     public void SaveAmount(int level) {
-      // Level 5 costs 32; amount may drop below zero.
+      // Level 5 costs 32; amount may drop below zero. Stored before the multiplier, as Init reads it.
       amount -= (int)Math.Pow(2, level);
-      PlayerPrefs.SetInt("giftAmount", amount);
+      PlayerPrefs.SetInt("giftAmount", amount / giftXer);
     }
   }
 }

@@ -417,7 +417,7 @@ namespace Manager
                     else if (index == 10)
                     {
                         tutorialHand.rectTransform.anchoredPosition = new Vector2(330f, 400f);
-                        tutorialBanner.anchoredPosition = new Vector2(tutorialBanner.transform.position.x, -100f);
+                        tutorialBanner.anchoredPosition = new Vector2(tutorialBanner.anchoredPosition.x, -100f);
                     }
                     else
                     {

@@ -214,7 +214,8 @@ namespace UnityEngine.Purchasing.Security
 
 namespace UnityEngine.Purchasing.MiniJSON
 {
-    /// <summary>MiniJSON's shapes (Dictionary&lt;string, object&gt;, List&lt;object&gt;, long, double, string, bool), on Json.NET.</summary>
+    /// <summary>MiniJSON's shapes (Dictionary&lt;string, object&gt;, List&lt;object&gt;, long, double, string, bool), on Json.NET.
+    /// Serialize writes strings, numbers, bools, lists and dictionaries; any other object as its ToString text.</summary>
     public static class Json
     {
         public static object Deserialize(string json)
@@ -236,6 +237,14 @@ namespace UnityEngine.Purchasing.MiniJSON
                 default: return t.ToString();
             }
         }
-        public static string Serialize(object obj) => JsonConvert.SerializeObject(obj);
+        public static string Serialize(object obj) => JsonConvert.SerializeObject(Plain(obj));
+        static object Plain(object o)
+        {
+            if (o == null || o is string || o is bool || (o is IConvertible && o.GetType().IsPrimitive) || o is decimal) return o;
+            if (o is System.Collections.IDictionary d)
+                return d.Keys.Cast<object>().ToDictionary(k => k.ToString(), k => Plain(d[k]));
+            if (o is System.Collections.IList l) return l.Cast<object>().Select(Plain).ToList();
+            return o.ToString();
+        }
     }
 }

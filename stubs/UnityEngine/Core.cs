@@ -87,6 +87,7 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
+            Engine.MainThreadOnly("SetActive");
             if (_active == value) return;
             bool before = activeInHierarchy;
             _active = value;
@@ -187,7 +188,7 @@ namespace UnityEngine
         internal bool awoken, started;
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
         public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
+        public Coroutine StartCoroutine(IEnumerator routine) { Engine.MainThreadOnly("StartCoroutine"); return Engine.StartCoroutine(this, routine); }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
         public static void print(object message) => Debug.Log(message);
     }

@@ -299,15 +299,31 @@ namespace UnityEngine
             else EarlyTickers.Add(() => After(frames - 1, action));
         }
 
-        /// <summary>Task continuations started on the frame loop run on it, pumped at the start of each frame.</summary>
-        public static readonly FrameScheduler Scheduler = new FrameScheduler();
+        /// <summary>The main thread's SynchronizationContext, as the Unity player gives it: a Task continuation on
+        /// TaskScheduler.FromCurrentSynchronizationContext() runs on the main thread at the start of the next frame.</summary>
+        public static readonly FrameContext Context = new FrameContext();
+        /// <summary>Any other continuation runs off the main thread, as on the worker pool; here at the start of the
+        /// next frame too, so that runs repeat, with Unity's main-thread-only calls refused.</summary>
+        public static readonly WorkerScheduler Workers = new WorkerScheduler();
 
-        /// <summary>Runs work on the frame loop's thread, where Task continuations come back to the loop.</summary>
+        /// <summary>Runs work on the main thread, the frame loop's.</summary>
         public static void Run(Action action)
         {
-            var t = new System.Threading.Tasks.Task(action);
-            t.RunSynchronously(Scheduler);
-            if (t.Exception != null) throw t.Exception.InnerException;
+            var previous = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(Context);
+            try
+            {
+                var t = new System.Threading.Tasks.Task(action);
+                t.RunSynchronously(Workers);
+                if (t.Exception != null) throw t.Exception.InnerException;
+            }
+            finally { System.Threading.SynchronizationContext.SetSynchronizationContext(previous); }
+        }
+
+        /// <summary>Engine calls that Unity allows on the main thread only throw anywhere else.</summary>
+        internal static void MainThreadOnly(string call)
+        {
+            if (Workers.Running) throw new UnityException(call + " can only be called from the main thread.");
         }
 
         // ---- The frame ----
@@ -315,7 +331,8 @@ namespace UnityEngine
 
         static void StepFrame(float dt)
         {
-            Scheduler.Pump();
+            Workers.Pump();
+            Context.Pump();
             FrameCount++;
             Time.unscaledDeltaTime = dt;
             Time.deltaTime = dt * Time.timeScale;
@@ -390,21 +407,44 @@ namespace UnityEngine
         }
     }
 
-    public sealed class FrameScheduler : System.Threading.Tasks.TaskScheduler
+    public sealed class FrameContext : System.Threading.SynchronizationContext
+    {
+        readonly System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback call, object state)> queue = new System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)>();
+        public override void Post(System.Threading.SendOrPostCallback d, object state) => queue.Enqueue((d, state));
+        internal void Pump()
+        {
+            int n = queue.Count;
+            while (n-- > 0 && queue.TryDequeue(out var work))
+            {
+                work.call(work.state);
+                if (work.state is System.Threading.Tasks.Task t && t.IsFaulted) Debug.LogException(t.Exception.InnerException);
+            }
+        }
+    }
+
+    public sealed class WorkerScheduler : System.Threading.Tasks.TaskScheduler
     {
         readonly System.Collections.Concurrent.ConcurrentQueue<System.Threading.Tasks.Task> queue = new System.Collections.Concurrent.ConcurrentQueue<System.Threading.Tasks.Task>();
+        internal bool Running;
         protected override void QueueTask(System.Threading.Tasks.Task task) => queue.Enqueue(task);
-        protected override bool TryExecuteTaskInline(System.Threading.Tasks.Task task, bool taskWasPreviouslyQueued) => TryExecuteTask(task);
+        protected override bool TryExecuteTaskInline(System.Threading.Tasks.Task task, bool taskWasPreviouslyQueued) => !Running && TryExecuteTask(task);
         protected override IEnumerable<System.Threading.Tasks.Task> GetScheduledTasks() => queue.ToArray();
         internal void Pump()
         {
             int n = queue.Count;
             while (n-- > 0 && queue.TryDequeue(out var t))
             {
-                TryExecuteTask(t);
+                Running = true;
+                try { TryExecuteTask(t); }
+                finally { Running = false; }
                 if (t.IsFaulted) Debug.LogException(t.Exception.InnerException);
             }
         }
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message) { }
     }
 
     public sealed class Coroutine : YieldInstruction

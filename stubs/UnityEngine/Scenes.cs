@@ -36,7 +36,7 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount => loaded.Count;
-        public static Scene GetActiveScene() => active;
+        public static Scene GetActiveScene() { Engine.MainThreadOnly("GetActiveScene"); return active; }
         public static Scene GetSceneAt(int index) => loaded[index];
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);

@@ -11,19 +11,24 @@ namespace Game.Tests
     {
         static JToken Cloud(string dir) => JObject.Parse(File.ReadAllText(Path.Combine(dir, "cloud.json")))["Users"]?["android"]?["LocalPlayer"];
 
-        /// <summary>A phone whose progress (gnome level 6, player level 2) is in the cloud.</summary>
+        /// <summary>A phone whose progress (gnome level 6, player level 2, a gift on frame 3) is in the cloud.</summary>
         static string SavedInTheCloud()
         {
             var dir = Play.PastTutorialStart();
             Play.Data.unlockLevel = 6;
+            UnityEngine.Engine.Run(() => GameController.instance.packageGenerator.CreatePackage(Items.PackageType.GIFT, 5, 3));
             Play.Run("click GameController.PrintNextY", "wait 1", "click PlatformUnlocPopup.CloseButtonOn", "wait 8", "quit");
             return dir;
         }
 
-        /// <summary>The same player on a new phone (no local save), through the opening tutorial.</summary>
+        /// <summary>The same player on a new phone (no local save), through the opening tutorial; the record is
+        /// an older one, without the starter pack's coins.</summary>
         static void NewPhoneOfAPlayerInTheCloud()
         {
             var dir = SavedInTheCloud();
+            var cloud = JObject.Parse(File.ReadAllText(Path.Combine(dir, "cloud.json")));
+            ((JObject)cloud["Users"]["android"]["LocalPlayer"]).Remove("starterPackCoinsCount");
+            File.WriteAllText(Path.Combine(dir, "cloud.json"), cloud.ToString());
             File.Delete(Path.Combine(dir, "playerprefs.json"));
             Player.Boot(dir);
             Play.OpeningTutorial();
@@ -50,7 +55,7 @@ namespace Game.Tests
             Play.Run("click RestorePopup.RestoreProgressButton", "wait 3");
             Assert.Equal(6, Play.Data.unlockLevel);
             Assert.Equal(2, Play.Data.level);
-            Assert.StartsWith("0:empty | 1:gnome 2 | 2:empty | 3:empty | 4:empty | 5:locked", Play.Board());
+            Assert.StartsWith("0:empty | 1:gnome 2 | 2:empty | 3:gift 5 | 4:empty | 5:locked", Play.Board());
         }
 
         [Fact]
