@@ -55,7 +55,7 @@ namespace Manager
 				// from whole RefillTime periods. E.g. counter 600, 7800 passed, 1 life held: 1 +
 				// min(7200/3600, 3-1-1) = 2 lives, capped so the count never passes
 				// MaxEnergyCount.
-				if (passedSeconds > DataManager.instance.userData.MiniGameLivesTimeCounter)
+				if (passedSeconds >= DataManager.instance.userData.MiniGameLivesTimeCounter)
 				{
 					livesAdded++;
 					passedSeconds -= DataManager.instance.userData.MiniGameLivesTimeCounter;

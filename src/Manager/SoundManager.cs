@@ -31,17 +31,17 @@ namespace Manager
         public float lowPitchRange = .95f;
         public float highPitchRange = 1.05f;
         /// <summary>
-        /// Muting saves the current music volume before zeroing it, so clearing the flag restores
-        /// that level.
+        /// Muting saves the current music volume before zeroing it, and muting again keeps it, so
+        /// clearing the flag restores that level.
         /// </summary>
         public bool muteForAd
         {
             get => _muteForAd;
             set
             {
-                _muteForAd = value;
-                if (_muteForAd)
+                if (value && !_muteForAd)
                     musicVol = musicSource.volume;
+                _muteForAd = value;
                 musicSource.volume = _muteForAd ? 0 : musicVol;
             }
         }

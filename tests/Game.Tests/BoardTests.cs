@@ -132,6 +132,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OfflineEarningsOverTwoMinutesWithATutorialPendingAreAddedDirectly()
+        {
+            var dir = Play.PastTutorialStart();
+            Play.Data.unlockLevel = GameController.MiniGameUnlockLevel;
+            Play.Run("wait 1", "quit");
+            var coins = Play.Data.coinsCount;
+            var cps = GameController.instance.GetCoinsPerSecond();
+            Play.AwayFor(600);
+            Player.Boot(dir);
+            Assert.DoesNotContain("WelcomeBackPopup", Player.Show());
+            Assert.True(Play.Data.coinsCount >= coins + 60 * cps);
+        }
+
+        [Fact]
         public void OfflineEarningsUnderTwoMinutesAreAddedDirectly()
         {
             var dir = Play.PastTutorialStart();
@@ -142,6 +156,18 @@ namespace Game.Tests
             Player.Boot(dir);
             Assert.DoesNotContain("WelcomeBackPopup", Player.Show());
             Assert.True(Play.Data.coinsCount >= coins + 10 * cps);
+        }
+
+        [Fact]
+        public void ARewardChestKeepsItsFlagWhenTheBoardIsRebuilt()
+        {
+            var dir = Play.PastTutorialStart();
+            UnityEngine.Engine.Run(() => GameController.instance.packageGenerator.CreatePackage(Items.PackageType.CHEST, 1, 2, false, true));
+            Play.Run("focus off", "focus on", "wait 1");
+            Assert.True(Play.Data.isGiftsInFrames["2"]);
+            Play.Run("quit");
+            Player.Boot(dir);
+            Assert.True(Play.Data.isGiftsInFrames["2"]);
         }
 
         [Fact]

@@ -122,12 +122,17 @@ namespace Game.Tests
         {
             var dir = Play.PastTutorialStart();
             Play.Data.unlockLevel = 5;
+            Play.Data.giftXer = 2;
             Play.Run("wait 1", "quit");
             Player.Boot(dir);
             Play.Run("wait 11", "tap frame:0", "wait 11", "tap frame:2", "drag frame:0 frame:2");
             Assert.True(GameController.instance.packageGenerator.IsGiftReady);
             Play.Run("wait 11");
             Assert.Matches("0:(gift|joystick) [0-9]", Play.Board());
+            var budget = GameController.instance.giftGenerator.amount;
+            Play.Run("quit");
+            Player.Boot(dir);
+            Assert.Equal(budget, GameController.instance.giftGenerator.amount);
         }
 
         [Fact]
