@@ -132,30 +132,20 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void OfflineEarningsOverTwoMinutesWithATutorialPendingAreAddedDirectly()
+        public void OfflineEarningsUnderTwoMinutesOrWithATutorialPendingAreAddedDirectly()
         {
             var dir = Play.PastTutorialStart();
-            Play.Data.unlockLevel = GameController.MiniGameUnlockLevel;
-            Play.Run("wait 1", "quit");
-            var coins = Play.Data.coinsCount;
-            var cps = GameController.instance.GetCoinsPerSecond();
-            Play.AwayFor(600);
-            Player.Boot(dir);
-            Assert.DoesNotContain("WelcomeBackPopup", Player.Show());
-            Assert.True(Play.Data.coinsCount >= coins + 60 * cps);
-        }
-
-        [Fact]
-        public void OfflineEarningsUnderTwoMinutesAreAddedDirectly()
-        {
-            var dir = Play.PastTutorialStart();
-            Play.Run("quit");
-            var coins = Play.Data.coinsCount;
-            var cps = GameController.instance.GetCoinsPerSecond();
-            Play.AwayFor(100);
-            Player.Boot(dir);
-            Assert.DoesNotContain("WelcomeBackPopup", Player.Show());
-            Assert.True(Play.Data.coinsCount >= coins + 10 * cps);
+            foreach (var seconds in new[] { 100, 600 })
+            {
+                Play.Run("wait 3", "quit");
+                var coins = Play.Data.coinsCount;
+                var cps = GameController.instance.GetCoinsPerSecond();
+                Play.AwayFor(seconds);
+                Player.Boot(dir);
+                Assert.DoesNotContain("WelcomeBackPopup", Player.Show());
+                Assert.True(Play.Data.coinsCount >= coins + seconds / 10 * cps);
+                Play.Data.unlockLevel = GameController.MiniGameUnlockLevel;
+            }
         }
 
         [Fact]
