@@ -197,8 +197,8 @@ public class ResultsPopup : Popup
         tempScore += Random.Range(0, System.Convert.ToInt32(tempRandom) + 1);
 
         // On the final pass, once _lastFrame is set, big gaps are skipped by adding 1000 times
-        // (target divided by current).
-        var count = ((int) scoreWithPrecent) / tempScore;
+        // (target divided by current); a count still at zero skips nothing.
+        var count = tempScore > 0 ? ((int) scoreWithPrecent) / tempScore : 0;
         
         if (count > 0 && _lastFrame)
         {

@@ -27,8 +27,9 @@ namespace MiniGame
 			set
 			{
 				// Setting a duration restarts the shake: it captures the hammer's current rest
-				// position and resets the amplitude.
-				_originalHummerPos = HummerTransform.localPosition;
+				// position, unless a shake has it displaced, and resets the amplitude.
+				if (_shakeDuration <= 0)
+					_originalHummerPos = HummerTransform.localPosition;
 				_shakeAmount = 0.23f;
 				_shakeDuration = value;
 			}
@@ -83,8 +84,7 @@ namespace MiniGame
 				_shakeAmount = ShakeAmount;
 				_shakeDuration = 0f;
 				CamTransform.localPosition = _originalPos;
-				// Sets world position from a value that callers write in local terms.
-				HummerTransform.position = _originalHummerPos;
+				HummerTransform.localPosition = _originalHummerPos;
 			}
 		}
 	}

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Spine.Asset_Types;
 using Manager;
@@ -54,18 +55,18 @@ namespace MiniGame
         {
 	        // Tuning values are stored in PlayerPrefs as strings and parsed here; a non-numeric
 	        // stored string makes float.Parse throw.
-	        NextGenerationTimeMin = float.Parse(PlayerPrefs.GetString("NextGenerationTimeMin", MiniGameSettings.DefaultNextGenerationTimeMin));
-	        NextGenerationTimeMax = float.Parse(PlayerPrefs.GetString("NextGenerationTimeMax", MiniGameSettings.DefaultNextGenerationTimeMax));
+	        NextGenerationTimeMin = float.Parse(PlayerPrefs.GetString("NextGenerationTimeMin", MiniGameSettings.DefaultNextGenerationTimeMin), CultureInfo.InvariantCulture);
+	        NextGenerationTimeMax = float.Parse(PlayerPrefs.GetString("NextGenerationTimeMax", MiniGameSettings.DefaultNextGenerationTimeMax), CultureInfo.InvariantCulture);
 
-	        HamsterProb = float.Parse(PlayerPrefs.GetString("HamsterProb", MiniGameSettings.DefaultHamsterProb));
+	        HamsterProb = float.Parse(PlayerPrefs.GetString("HamsterProb", MiniGameSettings.DefaultHamsterProb), CultureInfo.InvariantCulture);
 	        // Armored, timer and gnome chances start at zero and are only switched on by the
 	        // Set...Prob methods.
 	        ArmoredHamsterProb = 0;
 	        TimerProb = 0;
 	        GnomeProb = 0;
-	        _armoredHamsterProb = float.Parse(PlayerPrefs.GetString("ArmoredHamsterProb", MiniGameSettings.DefaultArmoredHamsterProb));
-	        _timerProb = float.Parse(PlayerPrefs.GetString("TimerProb", MiniGameSettings.DefaultTimerProb));
-	        _gnomeProb = float.Parse(PlayerPrefs.GetString("GnomeProb", MiniGameSettings.DefaultGnomeProb));
+	        _armoredHamsterProb = float.Parse(PlayerPrefs.GetString("ArmoredHamsterProb", MiniGameSettings.DefaultArmoredHamsterProb), CultureInfo.InvariantCulture);
+	        _timerProb = float.Parse(PlayerPrefs.GetString("TimerProb", MiniGameSettings.DefaultTimerProb), CultureInfo.InvariantCulture);
+	        _gnomeProb = float.Parse(PlayerPrefs.GetString("GnomeProb", MiniGameSettings.DefaultGnomeProb), CultureInfo.InvariantCulture);
         }
 
         private int _timerCount;

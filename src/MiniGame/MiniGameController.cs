@@ -481,8 +481,11 @@ namespace MiniGame
         public void AdjustBgLocker(GameObject popup)
         {
 	        // Puts the backdrop just behind the popup in sibling order, so it darkens everything
-	        // beneath the popup; this needs the popup's index to be at least 1.
-	        int newIndex = popup.transform.GetSiblingIndex() - 1;
+	        // beneath the popup. A backdrop below the popup takes the index before the popup's,
+	        // one above it takes the popup's own index and so moves the popup up by one.
+	        int newIndex = popup.transform.GetSiblingIndex();
+	        if (BackgroundLockerImage.transform.GetSiblingIndex() < newIndex)
+		        newIndex--;
 	        BackgroundLockerImage.transform.SetSiblingIndex(newIndex);
 
 	      

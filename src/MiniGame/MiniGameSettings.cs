@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 namespace MiniGame
@@ -85,7 +86,7 @@ namespace MiniGame
 				// Only text that parses is stored. Partial input such as "1." or "-" fails the
 				// parse and is skipped, so PlayerPrefs keeps the last valid value while the user
 				// is still typing. An empty field is never saved either.
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					// The raw typed string is stored, not the parsed float. Text such as " 1.50"
 					// can therefore be saved exactly as typed, and it is normalised only when it
@@ -96,7 +97,7 @@ namespace MiniGame
 			HamsterMaxLifeTime.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("HamsterMaxLifeTime", str);
 				}
@@ -104,7 +105,7 @@ namespace MiniGame
 			ArmoredHamsterMinLifeTime.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("ArmoredHamsterMinLifeTime", str);
 				}
@@ -112,7 +113,7 @@ namespace MiniGame
 			ArmoredHamsterMaxLifeTime.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("ArmoredHamsterMaxLifeTime", str);
 				}
@@ -120,7 +121,7 @@ namespace MiniGame
 			TimerMinLifeTime.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("TimerMinLifeTime", str);
 				}
@@ -128,7 +129,7 @@ namespace MiniGame
 			TimerMaxLifeTime.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("TimerMaxLifeTime", str);
 				}
@@ -136,7 +137,7 @@ namespace MiniGame
 			GnomeMinLifeTime.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("GnomeMinLifeTime", str);
 				}
@@ -144,7 +145,7 @@ namespace MiniGame
 			GnomeMaxLifeTime.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("GnomeMaxLifeTime", str);
 				}
@@ -152,7 +153,7 @@ namespace MiniGame
 			NextGenerationTimeMin.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("NextGenerationTimeMin", str);
 				}
@@ -160,7 +161,7 @@ namespace MiniGame
 			NextGenerationTimeMax.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("NextGenerationTimeMax", str);
 				}
@@ -186,7 +187,7 @@ namespace MiniGame
 			HamsterProb.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("HamsterProb", str);
 				}
@@ -194,7 +195,7 @@ namespace MiniGame
 			ArmoredHamsterProb.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("ArmoredHamsterProb", str);
 				}
@@ -202,7 +203,7 @@ namespace MiniGame
 			TimerProb.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("TimerProb", str);
 				}
@@ -210,7 +211,7 @@ namespace MiniGame
 			GnomeProb.onValueChanged.AddListener(str =>
 			{
 				float value;
-				if (float.TryParse(str, out value))
+				if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					PlayerPrefs.SetString("GnomeProb", str);
 				}
@@ -270,26 +271,26 @@ namespace MiniGame
 				float value;
 				// GetString returns an empty string when the key is missing. The empty string
 				// fails to parse, so a fresh install falls through to the default.
-				if (float.TryParse(PlayerPrefs.GetString("HamsterMinLifeTime"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("HamsterMinLifeTime"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
 					// The field shows the parsed value formatted again, not the stored text. For
 					// example, a stored "1.50" is shown as "1.5". Parsing and formatting both use
-					// the current culture, so under a comma-decimal locale the default "1.5" may
-					// not parse as 1.5.
-					HamsterMinLifeTime.text = $"{value}";
+					// the invariant culture the defaults are written in, so a comma-decimal locale
+					// reads the default "1.5" as 1.5.
+					HamsterMinLifeTime.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
 					// The default string is assigned without being parsed. Through the listener
-					// above it is saved only if it parses in the current culture.
+					// above it is saved only if it parses.
 					HamsterMinLifeTime.text = DefaultHamsterLifeTimeMin;
 				}
 			}
 			{
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("HamsterMaxLifeTime"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("HamsterMaxLifeTime"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					HamsterMaxLifeTime.text = $"{value}";
+					HamsterMaxLifeTime.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -298,9 +299,9 @@ namespace MiniGame
 			}
 			{
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("ArmoredHamsterMinLifeTime"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("ArmoredHamsterMinLifeTime"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					ArmoredHamsterMinLifeTime.text = $"{value}";
+					ArmoredHamsterMinLifeTime.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -309,9 +310,9 @@ namespace MiniGame
 			}
 			{
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("ArmoredHamsterMaxLifeTime"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("ArmoredHamsterMaxLifeTime"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					ArmoredHamsterMaxLifeTime.text = $"{value}";
+					ArmoredHamsterMaxLifeTime.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -320,9 +321,9 @@ namespace MiniGame
 			}
 			{
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("TimerMinLifeTime"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("TimerMinLifeTime"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					TimerMinLifeTime.text = $"{value}";
+					TimerMinLifeTime.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -331,9 +332,9 @@ namespace MiniGame
 			}
 			{
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("TimerMaxLifeTime"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("TimerMaxLifeTime"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					TimerMaxLifeTime.text = $"{value}";
+					TimerMaxLifeTime.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -342,9 +343,9 @@ namespace MiniGame
 			}
 			{
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("GnomeMinLifeTime"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("GnomeMinLifeTime"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					GnomeMinLifeTime.text = $"{value}";
+					GnomeMinLifeTime.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -353,9 +354,9 @@ namespace MiniGame
 			}
 			{
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("GnomeMaxLifeTime"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("GnomeMaxLifeTime"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					GnomeMaxLifeTime.text = $"{value}";
+					GnomeMaxLifeTime.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -364,9 +365,9 @@ namespace MiniGame
 			}
 			{
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("NextGenerationTimeMin"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("NextGenerationTimeMin"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					NextGenerationTimeMin.text = $"{value}";
+					NextGenerationTimeMin.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -375,9 +376,9 @@ namespace MiniGame
 			}
 			{
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("NextGenerationTimeMax"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("NextGenerationTimeMax"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					NextGenerationTimeMax.text = $"{value}";
+					NextGenerationTimeMax.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -411,9 +412,9 @@ namespace MiniGame
 				// defaults add up to 0.4 + 0.5 + 0.03 + 0.3 = 1.23, so nothing here requires them
 				// to sum to 1 or stay within 0..1.
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("HamsterProb"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("HamsterProb"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					HamsterProb.text = $"{value}";
+					HamsterProb.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -422,9 +423,9 @@ namespace MiniGame
 			}
 			{
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("ArmoredHamsterProb"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("ArmoredHamsterProb"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					ArmoredHamsterProb.text = $"{value}";
+					ArmoredHamsterProb.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -433,9 +434,9 @@ namespace MiniGame
 			}
 			{
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("TimerProb"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("TimerProb"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					TimerProb.text = $"{value}";
+					TimerProb.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -444,9 +445,9 @@ namespace MiniGame
 			}
 			{
 				float value;
-				if (float.TryParse(PlayerPrefs.GetString("GnomeProb"), out value))
+				if (float.TryParse(PlayerPrefs.GetString("GnomeProb"), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 				{
-					GnomeProb.text = $"{value}";
+					GnomeProb.text = value.ToString(CultureInfo.InvariantCulture);
 				}
 				else
 				{

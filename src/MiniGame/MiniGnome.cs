@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using DG.Tweening;
 using Firebase.Database;
 using Manager;
@@ -156,21 +157,20 @@ namespace MiniGame
         private Vector3 _initialPosition;
 
         /// <summary>
-        /// Tuning values come from PlayerPrefs strings with defaults; float.Parse and int.Parse
-        /// throw on a stored string that is not a number.
+        /// Tuning values come from PlayerPrefs strings with defaults, written with a dot whatever the
+        /// device's language; float.Parse and int.Parse throw on a stored string that is not a number.
         /// </summary>
         private void Awake() {
-            HamsterMinLifeTime = float.Parse(PlayerPrefs.GetString("HamsterMinLifeTime", MiniGameSettings.DefaultHamsterLifeTimeMin));
-            HamsterMaxLifeTime = float.Parse(PlayerPrefs.GetString("HamsterMaxLifeTime", MiniGameSettings.DefaultHamsterLifeTimeMax));
-            ArmoredHamsterMinLifeTime = float.Parse(PlayerPrefs.GetString("ArmoredHamsterMinLifeTime", MiniGameSettings.DefaultArmoredHamsterLifeTimeMin));
-            ArmoredHamsterMaxLifeTime = float.Parse(PlayerPrefs.GetString("ArmoredHamsterMaxLifeTime", MiniGameSettings.DefaultArmoredHamsterLifeTimeMax));
-            TimerMinLifeTime = float.Parse(PlayerPrefs.GetString("TimerMinLifeTime", MiniGameSettings.DefaultTimerLifeTimeMin));
-            // The barrel max lifetime falls back to the hamster max default, not a timer default.
-            TimerMaxLifeTime = float.Parse(PlayerPrefs.GetString("TimerMaxLifeTime", MiniGameSettings.DefaultHamsterLifeTimeMax));
-            GnomeMinLifeTime = float.Parse(PlayerPrefs.GetString("GnomeMinLifeTime", MiniGameSettings.DefaultGnomeLifeTimeMin));
-            GnomeMaxLifeTime = float.Parse(PlayerPrefs.GetString("GnomeMaxLifeTime", MiniGameSettings.DefaultGnomeLifeTimeMax));
-            TimerPlusTime = float.Parse(PlayerPrefs.GetString("TimerPlusTime", MiniGameSettings.DefaultTimerPlusTime));
-            GnomeMinusTime = float.Parse(PlayerPrefs.GetString("GnomeMinusTime", MiniGameSettings.DefaultGnomeMinusTime));
+            HamsterMinLifeTime = float.Parse(PlayerPrefs.GetString("HamsterMinLifeTime", MiniGameSettings.DefaultHamsterLifeTimeMin), CultureInfo.InvariantCulture);
+            HamsterMaxLifeTime = float.Parse(PlayerPrefs.GetString("HamsterMaxLifeTime", MiniGameSettings.DefaultHamsterLifeTimeMax), CultureInfo.InvariantCulture);
+            ArmoredHamsterMinLifeTime = float.Parse(PlayerPrefs.GetString("ArmoredHamsterMinLifeTime", MiniGameSettings.DefaultArmoredHamsterLifeTimeMin), CultureInfo.InvariantCulture);
+            ArmoredHamsterMaxLifeTime = float.Parse(PlayerPrefs.GetString("ArmoredHamsterMaxLifeTime", MiniGameSettings.DefaultArmoredHamsterLifeTimeMax), CultureInfo.InvariantCulture);
+            TimerMinLifeTime = float.Parse(PlayerPrefs.GetString("TimerMinLifeTime", MiniGameSettings.DefaultTimerLifeTimeMin), CultureInfo.InvariantCulture);
+            TimerMaxLifeTime = float.Parse(PlayerPrefs.GetString("TimerMaxLifeTime", MiniGameSettings.DefaultTimerLifeTimeMax), CultureInfo.InvariantCulture);
+            GnomeMinLifeTime = float.Parse(PlayerPrefs.GetString("GnomeMinLifeTime", MiniGameSettings.DefaultGnomeLifeTimeMin), CultureInfo.InvariantCulture);
+            GnomeMaxLifeTime = float.Parse(PlayerPrefs.GetString("GnomeMaxLifeTime", MiniGameSettings.DefaultGnomeLifeTimeMax), CultureInfo.InvariantCulture);
+            TimerPlusTime = float.Parse(PlayerPrefs.GetString("TimerPlusTime", MiniGameSettings.DefaultTimerPlusTime), CultureInfo.InvariantCulture);
+            GnomeMinusTime = float.Parse(PlayerPrefs.GetString("GnomeMinusTime", MiniGameSettings.DefaultGnomeMinusTime), CultureInfo.InvariantCulture);
             HamsterScore = int.Parse(PlayerPrefs.GetString("HamsterScore", MiniGameSettings.DefaultHamsterScore));
             ArmoredHamsterScore = int.Parse(PlayerPrefs.GetString("ArmoredHamsterScore", MiniGameSettings.DefaultArmoredHamsterScore));
 
@@ -318,10 +318,9 @@ namespace MiniGame
                 _initialPosition = new Vector3(x, y, -3);
                 // Parked far off-screen for 0.02 s before being moved into place, likely so it is
                 // not seen for a frame at its old spot while the new animation starts.
-                transform.position = new Vector3(232323, 0, 0);
+                transform.position = new Vector3(232323, y, 0);
                 Invoke("SetPosition", 0.02f);
-                // Sorting is taken from the parked position, not the final one, so it depends on
-                // the off-screen y of 0.
+                // The parked position keeps the final height, which sets the sorting order.
                 SetSortingOrderByY();
 
             }
@@ -522,6 +521,8 @@ namespace MiniGame
 
         private void PlayDownAnimation()
         {
+            // A tap during the fall no longer hits.
+            _isRemoving = true;
             var animName = _type == GnomeType.Hamster ? "DOWNnoHelmet" : "DOWN";
             SpineAnimation.AnimationState.SetAnimation(0, animName, false);
             // Gnome removal is quicker to match its shorter down animation.

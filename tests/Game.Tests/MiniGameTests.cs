@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using Manager;
+using MiniGame;
 using Start;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -79,6 +81,31 @@ namespace Game.Tests
             var screen = Play.Run("click ResultsPopup.ContinueButtonOn", "wait 4", "show");
             Assert.Contains("scene: main", screen);
             Assert.Contains("popups: MiniGameSlider", screen);
+        }
+
+        [Fact]
+        public void ATapDuringAFallNeitherScoresNorReturnsTheHamsterTwice()
+        {
+            InMiniGame();
+            Play.Run("wait 1");
+            var hamster = Player.Active(typeof(MiniGnome)).Cast<MiniGnome>().First(g => g.Type == GnomeType.Hamster);
+            var score = MiniGameController.Instance.ScoreController;
+            int hits = score.ItemsHitCount, misses = score.ItemsMissCount;
+            Engine.Run(() => hamster.PlayFallAnimation());
+            Play.Run("tap frame:" + hamster.Frame.Index, "wait 1");
+            Assert.Equal(hits, score.ItemsHitCount);
+            Assert.Equal(misses + 1, score.ItemsMissCount);
+            Assert.Single(MiniGameController.Instance.Generator.GnomesPool, g => g == hamster);
+        }
+
+        [Fact]
+        public void TuningValuesReadTheSameUnderACommaDecimalLanguage()
+        {
+            InMiniGame();
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            Play.Run("click MiniGameController.PauseGame True", "wait 1", "click PausePopup.RestartButtonOn", "wait 5");
+            Assert.Equal("1.5", PlayerPrefs.GetString("HamsterMaxLifeTime"));
+            Assert.All(Player.Active(typeof(MiniGnome)).Cast<MiniGnome>(), g => Assert.Equal(1.5f, g.HamsterMaxLifeTime));
         }
 
         [Fact]
