@@ -19,14 +19,14 @@ public class ClawVendingMachinePopup : Popup
 
     private void OnEnable()
     {
-        // Subscribes on every enable with no matching removal, so each enable adds another
-        // handler.
+        // Subscribes on every enable; OnDisable removes the handler again.
         SceneManager.sceneLoaded += OnSceneLoaded;
         ListOfRectTransforms = new List<RectTransform>();
     }
 
     private void OnDisable()
     {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
     }
 
     public void CloseButtonOn()

@@ -41,6 +41,7 @@ public class FutureBanners : MonoBehaviour
     }
 
     public Sprite[] BannerIconSprites;
+    private Sequence _sequence;
 
     public void ShowBannerAnimnation(BannerType key)
     {
@@ -76,8 +77,10 @@ public class FutureBanners : MonoBehaviour
         float screenWidth = Math.Max(1080, Screen.width);
         Vector2 downPos = Vector2.left * screenWidth;
 
+        // A banner still showing stops, so its tweens and completion don't touch the new one.
+        if (_sequence != null) _sequence.Kill();
         AnimationBackground.gameObject.SetActive(false);
-        var sequence = DOTween.Sequence();
+        var sequence = _sequence = DOTween.Sequence();
         AnimationBackgroundImage.anchoredPosition = downPos;
         AnimationFrontImage.anchoredPosition = downPos;
         AnimationBackground.gameObject.SetActive(true);

@@ -8,9 +8,12 @@ using UnityEngine;
 public class GnomeBookTutorial : MonoBehaviour {
 	
     public SkeletonGraphic GnomeSkeletonGraphic;
+	private Sequence _sequence;
 	
 	private void OnEnable() {
-		Sequence sequence = DOTween.Sequence();
+		// A run still going from an earlier enable stops, so its callbacks don't switch skins.
+		if (_sequence != null) _sequence.Kill();
+		Sequence sequence = _sequence = DOTween.Sequence();
 		GnomeSkeletonGraphic.Skeleton.SetSkin("_2b_H2");
 		GnomeSkeletonGraphic.Skeleton.SetToSetupPose();
 		sequence.InsertCallback(0.9f, delegate ( ) {

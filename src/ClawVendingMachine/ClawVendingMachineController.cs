@@ -499,8 +499,8 @@ namespace ClawVendingMachine
 
         public void SetActiveGnomeAnimation(int lvl)
         {
-            // If no entry matches, the next block fails on the null result and the empty catch
-            // leaves the screen without a gnome.
+            // If no entry matches, the next block fails on the null result, the catch logs it and
+            // the screen is left without a gnome.
             GnomeAnimationInfo gnomeAnimationResult = GameController.instance.factory.GnomeAnimation.Find(x => x.LevelId == lvl);
             if (gnomeAnimationResult == null)
             {
@@ -514,8 +514,9 @@ namespace ClawVendingMachine
                 NewGnomSkeletonGraphic.Initialize(true);
                 SetSkinByUpgradeLevel();
             }
-            catch
+            catch (System.Exception e)
             {
+                Debug.LogException(e);
             }
         }
 

@@ -170,6 +170,13 @@ namespace UI
                 if (doubledSeconds < 1) DoubledView.gameObject.SetActive(false);
                 else DoubledView.gameObject.SetActive(true);
             }
+            else if (doubledSeconds <= 0)
+            {
+                // With the view gone the countdown still ends at zero.
+                doubledSeconds = 0;
+                _doubledTimer.StopTimer();
+                Manager.GameController.instance.coinXer = 1;
+            }
 
             // Saved even when the label is gone, so the countdown keeps going after the view is
             // destroyed.
@@ -204,17 +211,17 @@ namespace UI
             AnimationBackground.gameObject.SetActive(true);
 
             sequence.Insert(0,
-                AnimationBackgroundImage.DOLocalMove(Vector2.zero, 0.3f)).SetEase(Ease.Linear);
+                AnimationBackgroundImage.DOLocalMove(Vector2.zero, 0.3f).SetEase(Ease.Linear));
 
             // The background comes in over 0.3s, holds, then leaves from 1.2s to 1.7s while the
             // front image crosses over 2.5s.
             sequence.Insert(1.2f,
-                    AnimationBackgroundImage.DOLocalMove(new Vector2(-screenWidth, -300), 0.5f))
-                .SetEase(Ease.Linear);
+                    AnimationBackgroundImage.DOLocalMove(new Vector2(-screenWidth, -300), 0.5f)
+                .SetEase(Ease.Linear));
 
             sequence.Insert(0.05f,
-                    AnimationFrontImage.DOLocalMove(new Vector2(screenWidth, 300), 2.5f))
-                .SetEase(AnimationFrontImageAnimationCurve);
+                    AnimationFrontImage.DOLocalMove(new Vector2(screenWidth, 300), 2.5f)
+                .SetEase(AnimationFrontImageAnimationCurve));
 
             sequence.Play();
             sequence.onComplete = () => { AnimationBackground.gameObject.SetActive(false); };

@@ -96,8 +96,9 @@ namespace UI
                 GnomeAnima.Initialize(true);
                 SetSkinByUpgradeLevel();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Debug.LogException(e);
             }
 
             // At or above the shop unlock level the prize is treated as already upgraded: the
@@ -179,10 +180,10 @@ namespace UI
                 // on the board.
                 GameController.instance.giftGenerator.SaveAmount(giftLevel);
                 giftLevel++;
-                GenerateGnome(giftLevel);
-                // Set after GenerateGnome, because SetActiveGnomeAnimation passes isUpgraded to
+                // Set before GenerateGnome, because SetActiveGnomeAnimation passes isUpgraded to
                 // the rewarded button and would otherwise still see the old value.
                 isUpgraded = true;
+                GenerateGnome(giftLevel);
                 upgradeContent.gameObject.SetActive(false);
                 upgradeText.text = "Ok";
             }

@@ -108,7 +108,7 @@ namespace UI
                 UpgradeLevel = DataManager.instance.userData.gnomeUpgradeByLevel[indexNumber.ToString()];
                 Init(lvl.ToString());
             }
-            catch (Exception) {}
+            catch (Exception e) { Debug.LogException(e); }
             ShineRectTransform.gameObject.SetActive(false);
             GlowImage.gameObject.SetActive(false);
         }
@@ -164,7 +164,8 @@ namespace UI
                 return;
             
             
-            var isBuyable = DataManager.instance.HasEnoughCoins(decimal.Parse(DataManager.instance.userData.shopGnomeCosts[indexNumber.ToString()]));
+            var isBuyable = (indexNumber == PackageGenerator.initialLevel && UpgradeLevel == 1)
+                || DataManager.instance.HasEnoughCoins(decimal.Parse(DataManager.instance.userData.shopGnomeCosts[indexNumber.ToString()]));
             if (isBuyable)
             {
                 BuyButton.image.sprite = EnabledBtn;
@@ -362,7 +363,9 @@ namespace UI
         {
             var shopCostToInt = shopCost < int.MaxValue ? (int)shopCost : int.MaxValue;
             Analytics.InAppPurchase("upgrade_gnome", "upgrade", 1, shopCostToInt, "gold");
-            dataManager.Buy(shopCost);
+            // The first upgrade of the starting level is free, as its button says.
+            if (indexNumber != PackageGenerator.initialLevel || UpgradeLevel != 1)
+                dataManager.Buy(shopCost);
             
             if(indexNumber > 1 || UpgradeLevel > 1) {
                 if (shopCost == ((decimal)1000))

@@ -180,11 +180,11 @@ namespace UI
             }
 
 
-            // When a new real item pushes the total past the maximum, the last child, a
-            // placeholder, is removed; only one is removed per call.
-            if (gnomeItems.Count + gnomeDisabledItems.Count > GnomeFactory.MAX_LEVEL)
+            // When new real items push the total past the maximum, as many placeholders are
+            // removed from the end, the last one first.
+            while (gnomeItems.Count + gnomeDisabledItems.Count > GnomeFactory.MAX_LEVEL)
             {
-                Transform item = scrollContent.GetChild(scrollContent.childCount - 1);
+                Transform item = gnomeDisabledItems[gnomeDisabledItems.Count - 1].transform;
                 Destroy(item.gameObject);
                 gnomeDisabledItems.RemoveAt(gnomeDisabledItems.Count - 1);
             }

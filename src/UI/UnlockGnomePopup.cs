@@ -52,8 +52,8 @@ namespace UI
 		public void SetActiveGnomeAnimation ( int lvl )
 		{
 			GnomeAnimationInfo glav = GameController.instance.factory.GnomeAnimation.Find(x => x.LevelId == lvl);
-			// When no animation matches, glav is null and the try below catches the resulting
-			// exception, so the animation still activates but keeps its previous data.
+			// When no animation matches, glav is null and the try below catches and logs the
+			// resulting exception, so the animation still activates but keeps its previous data.
 			if (glav == null)
             {
 				print("FUCKIN gnome not found (Dev :D)" + lvl);
@@ -66,8 +66,9 @@ namespace UI
 				GnomeAnima.gameObject.transform.localScale = 1f * Vector3.one;
                 		GnomeAnima.Initialize (true);
 			}
-	        	catch (System.Exception)
+	        	catch (System.Exception e)
             		{
+				Debug.LogException(e);
              		}
 		}
 		public void Share( )

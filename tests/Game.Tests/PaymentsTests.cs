@@ -42,6 +42,12 @@ namespace Game.Tests
             var coins = Play.Data.coinsCount;
             Play.Run("wait 3");
             Assert.Equal(coins + 2 * DataManager.instance.gnomeCoinProductionByLevel[1], Play.Data.coinsCount);
+            Play.Data.unlockLevel = 8;
+            Play.Data.doubleCoinTime = 8;
+            Play.Run("click GameController.ShowMiniGameSlider", "wait 1", "click GnomeMiniSliderItem[0].PlayButtonCall", "wait 4");
+            Assert.Equal("mini", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Play.Run("wait 6");
+            Assert.Equal(0, Play.Data.doubleCoinTime);
         }
 
         [Fact]

@@ -61,6 +61,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GnomeBookFirstUpgradeOfTheStartingLevelIsFree()
+        {
+            var dir = Play.PastTutorialStart();
+            Play.Data.initialLevel = 2;
+            Play.Run("wait 1", "quit");
+            Player.Boot(dir);
+            Play.Data.coinsCount = 5000;
+            Play.Run("click GameController.ShowGnomeBookPopup", "wait 1", "click GnomBookItem[1].UpgradeButtonOn", "wait 2");
+            Assert.Equal(2, Play.Data.gnomeUpgradeByLevel["2"]);
+            Assert.Equal(5000, Play.Data.coinsCount);
+        }
+
+        [Fact]
         public void GnomeBookFreeUpgradeComesThroughTheRewardedVideo()
         {
             Play.PastTutorialStart();
