@@ -521,7 +521,7 @@ namespace MiniGame
 
         private void PlayDownAnimation()
         {
-            // A tap during the fall no longer hits.
+            // A tap during the fall doesn't hit: the creature is already leaving.
             _isRemoving = true;
             var animName = _type == GnomeType.Hamster ? "DOWNnoHelmet" : "DOWN";
             SpineAnimation.AnimationState.SetAnimation(0, animName, false);
