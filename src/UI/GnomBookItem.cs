@@ -83,6 +83,14 @@ namespace UI
         private decimal earnAmount;
         private int indexNumber;
 
+        /// <summary>
+        /// The first upgrade of the starting level is free.
+        /// </summary>
+        private bool IsFreeUpgrade
+        {
+            get { return indexNumber == PackageGenerator.initialLevel && UpgradeLevel == 1; }
+        }
+
         private void Awake()
         {
             AdImage.sprite = AdAndroidSprite;
@@ -164,7 +172,7 @@ namespace UI
                 return;
             
             
-            var isBuyable = (indexNumber == PackageGenerator.initialLevel && UpgradeLevel == 1)
+            var isBuyable = IsFreeUpgrade
                 || DataManager.instance.HasEnoughCoins(decimal.Parse(DataManager.instance.userData.shopGnomeCosts[indexNumber.ToString()]));
             if (isBuyable)
             {
@@ -341,7 +349,7 @@ namespace UI
             var level = indexNumber.ToString();
             var shopCost = decimal.Parse(shopCosts[level]);
             var priceToBuy = shopCost;
-            if (indexNumber == PackageGenerator.initialLevel && UpgradeLevel == 1)
+            if (IsFreeUpgrade)
             {
                 priceToBuy = 0;
             } 
@@ -363,8 +371,8 @@ namespace UI
         {
             var shopCostToInt = shopCost < int.MaxValue ? (int)shopCost : int.MaxValue;
             Analytics.InAppPurchase("upgrade_gnome", "upgrade", 1, shopCostToInt, "gold");
-            // The first upgrade of the starting level is free, as its button says.
-            if (indexNumber != PackageGenerator.initialLevel || UpgradeLevel != 1)
+            // A free upgrade is not charged, as its button says.
+            if (!IsFreeUpgrade)
                 dataManager.Buy(shopCost);
             
             if(indexNumber > 1 || UpgradeLevel > 1) {
@@ -512,7 +520,7 @@ namespace UI
 
         public void SetBuyButtonText(decimal coins)
         {
-            if (indexNumber == PackageGenerator.initialLevel && UpgradeLevel == 1)
+            if (IsFreeUpgrade)
             {
                 coins = 0;
             } 

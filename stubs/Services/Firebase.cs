@@ -1,7 +1,8 @@
 // Stand-ins for Firebase (App, Auth, Realtime Database, the editor's database-URL setting) and Google Play
 // Games sign-in. Sign-in signs the one local player in; the database keeps its JSON tree in a file in
 // the data folder, so a save made in one run is read in the next. Tasks complete at once; as with the
-// real SDK, a continuation runs on the worker pool unless it is given the main thread's context.
+// real SDK, a continuation runs off the main thread (Engine.Workers) unless it is given the main
+// thread's context.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -427,7 +427,7 @@ namespace UnityEngine
         readonly System.Collections.Concurrent.ConcurrentQueue<System.Threading.Tasks.Task> queue = new System.Collections.Concurrent.ConcurrentQueue<System.Threading.Tasks.Task>();
         internal bool Running;
         protected override void QueueTask(System.Threading.Tasks.Task task) => queue.Enqueue(task);
-        protected override bool TryExecuteTaskInline(System.Threading.Tasks.Task task, bool taskWasPreviouslyQueued) => !Running && TryExecuteTask(task);
+        protected override bool TryExecuteTaskInline(System.Threading.Tasks.Task task, bool taskWasPreviouslyQueued) => TryExecuteTask(task);
         protected override IEnumerable<System.Threading.Tasks.Task> GetScheduledTasks() => queue.ToArray();
         internal void Pump()
         {
