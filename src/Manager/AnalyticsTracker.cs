@@ -62,8 +62,7 @@ namespace Manager
 		private string GetSceneTime()
 		{
 			TimeSpan interval = DateTime.Now.Subtract(_openTime);
-			string text = string.Format("{0:D2} : {1:D2}", (int) interval.TotalMinutes, interval.Seconds);
-			return text;
+			return string.Format("{0:D2} : {1:D2}", (int) interval.TotalMinutes, interval.Seconds);
 		}
 
 		public void StartPopupTracking(string popupName)
@@ -154,8 +153,8 @@ namespace Manager
 			eventParams.AddParam("moves number", moves);
 			Analytics.CustomEvent("$Moves", eventParams);
 			ProgressionParams.Clear();
-			LocationEventParams eventParams2=new LocationEventParams();
-			Analytics.StartProgressionEvent(string.Format("level {0}", level), eventParams2);
+			LocationEventParams locationParams=new LocationEventParams();
+			Analytics.StartProgressionEvent(string.Format("level {0}", level), locationParams);
 		}
 
 		public void TrackDailyBonusClaimed(string bonusName,int day)

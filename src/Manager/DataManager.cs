@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using Facebook.Unity;
 using Firebase.Auth;
-using Manager;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -29,7 +28,7 @@ namespace Manager
 
 		public List<decimal> gnomeCoinProductionByLevel = new List<decimal>()
 		{
-			12 / 10M, 4, 12, 30, 64, 130, 270, 550, 1120, 2400, 5000, 10200, 20500, 41500, 84000, 170000, 340000,
+			1.2M, 4, 12, 30, 64, 130, 270, 550, 1120, 2400, 5000, 10200, 20500, 41500, 84000, 170000, 340000,
 			700000, 1400000, 3000000, 5000000, 10100000, 24000000, 47000000, 101000000, 2070000000, 4100000000, 8400000000M, 17000000000M, 34000000000M,
 			69000000000M,
 			140000000000M, 280000000000M, 570000000000M, 1160000000000M, 1620000000000M, 2270000000000M, 3180000000000M, 4450000000000M
@@ -82,7 +81,7 @@ namespace Manager
 			get { return userData.unlockLevel - 3; }
 		}
 
-		public static readonly decimal SHOP_ITEM_COST_MULTIPLYER = 115 / 100M;
+		public static readonly decimal SHOP_ITEM_COST_MULTIPLYER = 1.15M;
 		public static readonly decimal SHOP_FIRST_COST = 1000;
 		public static readonly decimal SHOP_START_COST = 3000;
 		public static readonly decimal SHOP_COST_MULTIPLYER = 3;
@@ -130,23 +129,20 @@ namespace Manager
 
 			if (userData.gnomeUpgradeByLevel.Count < gnomeCoinProductionByLevel.Count)
 			{
-				var oldCount = userData.gnomeUpgradeByLevel.Count;
-				for (int i = gnomeCoinProductionByLevel.Count, j = oldCount; j < i; j++)
-					userData.gnomeUpgradeByLevel.Add((j + 1).ToString(), 1);
+				for (int i = userData.gnomeUpgradeByLevel.Count; i < gnomeCoinProductionByLevel.Count; i++)
+					userData.gnomeUpgradeByLevel.Add((i + 1).ToString(), 1);
 			}
 
 			if (userData.gnomeUpgradedByFreeButton.Count < gnomeCoinProductionByLevel.Count)
 			{
-				var oldCount = userData.gnomeUpgradedByFreeButton.Count;
-				for (int i = gnomeCoinProductionByLevel.Count, j = oldCount; j < i; j++)
-					userData.gnomeUpgradedByFreeButton.Add((j + 1).ToString(), false);
+				for (int i = userData.gnomeUpgradedByFreeButton.Count; i < gnomeCoinProductionByLevel.Count; i++)
+					userData.gnomeUpgradedByFreeButton.Add((i + 1).ToString(), false);
 			}
 
 			if (userData.gnomeGainAmountByLevel.Count < gnomeCoinProductionByLevel.Count)
 			{
-				var oldCount = userData.gnomeGainAmountByLevel.Count;
-				for (int i = gnomeCoinProductionByLevel.Count, j = oldCount; j < i; j++)
-					userData.gnomeGainAmountByLevel.Add((j + 1).ToString(), gnomeCoinProductionByLevel[j]);
+				for (int i = userData.gnomeGainAmountByLevel.Count; i < gnomeCoinProductionByLevel.Count; i++)
+					userData.gnomeGainAmountByLevel.Add((i + 1).ToString(), gnomeCoinProductionByLevel[i]);
 			}
 
 			IsFirstSession = false;

@@ -22,8 +22,7 @@ namespace Manager
 			{
 				TimeSpan interval = DateTime.Now.Subtract(EventStartTimes[eventName]);
 				EventStartTimes.Remove(eventName);
-				string text = string.Format("{0:D2} : {1:D2}", (int) interval.TotalMinutes, interval.Seconds);
-				return text;
+				return string.Format("{0:D2} : {1:D2}", (int) interval.TotalMinutes, interval.Seconds);
 			}
 
 			return "00 : 00";

@@ -56,9 +56,7 @@ namespace Manager
             }
             else if (!isLive)
             {
-                List<Action> temp = new List<Action>();
-                temp.Add(action);
-                registeringActionsMap.Add(eventName, temp);
+                registeringActionsMap.Add(eventName, new List<Action> { action });
             }
         }
 

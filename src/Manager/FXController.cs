@@ -119,12 +119,9 @@ namespace Manager
 
             Vector3 to = GetWorldPosition(GameController.instance.XPLevelSprite.rectTransform);
 
-            var distance = Vector3.Distance(to, from);
-            var speed = FlySpeedCoef;
-
             // Travel time grows with distance, so a distance of 6 units at FlySpeedCoef 2 takes 3
             // seconds.
-            var travelTime = distance / speed;
+            var travelTime = Vector3.Distance(to, from) / FlySpeedCoef;
 
             // X and Y are tweened separately with their own curves so the flight path bends
             // instead of running straight.

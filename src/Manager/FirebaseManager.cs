@@ -478,9 +478,7 @@ namespace Manager
 
         private static string GetPlatformName()
         {
-            var platformName = string.Empty;
-            platformName = "android";
-            return platformName;
+            return "android";
         }
 
         void HideSyncIndicator()

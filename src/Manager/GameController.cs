@@ -669,12 +669,12 @@ namespace Manager
                         {
                             if (DataManager.instance.userData.MiniGameLivesCount == 0)
                             {
-                                NotificationSender.Instance.ScheduleNotification(string.Empty, oneEnergyNotification, 60 * 60);
+                                NotificationSender.Instance.ScheduleNotification(string.Empty, oneEnergyNotification, MiniGameLivesManager.RefillTime);
                             }
 
                             // Each missing energy point takes one hour. Example: 1 of 3 lives
                             // gives the "all energy" reminder in 2 hours.
-                            NotificationSender.Instance.ScheduleNotification(string.Empty, allEnergyNotification, 60 * 60 * (MiniGameLivesManager.MaxEnergyCount - DataManager.instance.userData.MiniGameLivesCount));
+                            NotificationSender.Instance.ScheduleNotification(string.Empty, allEnergyNotification, MiniGameLivesManager.RefillTime * (MiniGameLivesManager.MaxEnergyCount - DataManager.instance.userData.MiniGameLivesCount));
                         }
 
                         NotificationSender.Instance.ScheduleNotification(string.Empty, pauseGameNotification, 3 * 60 * 60);
@@ -702,15 +702,13 @@ namespace Manager
                         {
                             DateTime giftTimeDate = DateTime.FromBinary(time);
                             var timeSpanBgGift = DateTime.Now.Subtract(giftTimeDate);
-                            // Despite the name, this is the seconds since giftTime. The remaining
-                            // gift time is giftLeftTime minus that, and it can come out negative.
-                            int leftSecondBgGift = (int)timeSpanBgGift.TotalSeconds;
+                            // The remaining gift time is giftLeftTime minus the seconds since
+                            // giftTime, and it can come out negative.
+                            int secondsSinceGift = (int)timeSpanBgGift.TotalSeconds;
 
-                            if(leftSecondBgGift > 0)
+                            if(secondsSinceGift > 0)
                             {
-                                var curGiftLeft = DataManager.instance.userData.giftLeftTime;
-                                curGiftLeft -= leftSecondBgGift;
-                                NotificationSender.Instance.ScheduleNotification(string.Empty, freeGiftNotification, curGiftLeft);
+                                NotificationSender.Instance.ScheduleNotification(string.Empty, freeGiftNotification, DataManager.instance.userData.giftLeftTime - secondsSinceGift);
                             }
                         }
 
@@ -918,9 +916,9 @@ namespace Manager
                 }
 
                 mushrooms.transform.position = mushroomPos;
-                // 32767 is the largest sorting order, which keeps the mushrooms drawn on top once
-                // they are detached at level 3 and above.
-                mushrooms.sortingOrder = 32767;
+                // The largest sorting order keeps the mushrooms drawn on top once they are detached
+                // at level 3 and above.
+                mushrooms.sortingOrder = short.MaxValue;
             }
             else
             {
@@ -980,7 +978,7 @@ namespace Manager
             {
                 // For aspect ≥ 2 the size grows in proportion, with 2.165 mapping to 1.215.
                 // Example: aspect 2.165 gives ×1.215.
-                return (float)((float)Screen.height / Screen.width * 1.215 / 2.1649999618530273);
+                return (float)((float)Screen.height / Screen.width * 1.215 / 2.165f);
             }
             return 1f;
         }
@@ -1345,7 +1343,7 @@ namespace Manager
                 // XP needed for the next level, with n = level - 1: n³/6 + 3n² + 17.833n + 25, cut
                 // to an int. Example: level 2 (n = 1) needs 0.167 + 3 + 17.833 + 25 = 46, and
                 // level 3 (n = 2) needs 1.33 + 12 + 35.67 + 25 = 74. Level 1 is fixed at 40.
-                xpSlider.maxValue = (int)(Mathf.Pow(level, 3) * 1 / 6.0f + 3 * level * level + 17.833334f * level + 25);
+                xpSlider.maxValue = (int)(Mathf.Pow(level, 3) / 6.0f + 3 * level * level + 17.833334f * level + 25);
             }
             xpSlider.value = DataManager.instance.userData.XP;
             progressText.text = string.Format("{0}/{1}", DataManager.instance.userData.XP, (int)xpSlider.maxValue);
@@ -1356,17 +1354,17 @@ namespace Manager
         {
             var timeSpan = DateTime.Now.Subtract(saveTime);
             var timeSpanInSeconds = (int)timeSpan.TotalSeconds;
-            var passedTime2 = (int)timeSpan.TotalSeconds;
+            var paidSeconds = timeSpanInSeconds;
             if (FirebaseManager.PreviouseSceneName != "mini")
             {
                 // Offline income counts at most 10800 seconds (three hours) and then only a tenth
                 // of them. Example: 5 hours away gives min(18000, 10800) / 10 = 1080 paid seconds.
                 // Coming back from the "mini" scene skips the cut and pays the full span.
-                passedTime2 = Math.Min((int)timeSpan.TotalSeconds, 10800) / 10;
+                paidSeconds = Math.Min(timeSpanInSeconds, 10800) / 10;
                 // More than 60 paid seconds (over ten real minutes away) counts as a session once
                 // the shop tutorial is done. CheckToUnlockTapToMerge and CheckToUnlockFastForward
                 // use this count at 2 and 3.
-                if (passedTime2 > 60 && DataManager.instance.userData.shopTutorialShown)
+                if (paidSeconds > 60 && DataManager.instance.userData.shopTutorialShown)
                 {
                     DataManager.instance.userData.sessionCountAfterShopActivation++;
                 }
@@ -1374,7 +1372,7 @@ namespace Manager
             // Both multipliers are applied, the session one (coinXer) and the saved one
             // (userData.coinXer). coinXer is raised to 2 further down in this method, so the
             // amount computed here still uses the value from before this call.
-            offlineEarnedAmount = passedTime2 * GetCoinsPerSecond() * coinXer * DataManager.instance.userData.coinXer;
+            offlineEarnedAmount = paidSeconds * GetCoinsPerSecond() * coinXer * DataManager.instance.userData.coinXer;
 
             // After more than two minutes the earnings go through the welcome popup instead of
             // straight into coinsCount. If that popup cannot be shown (tutorial still running,
@@ -1425,7 +1423,7 @@ namespace Manager
 
         public decimal GetCoinsPerSecond()
         {
-            var coinsPerSecond = new decimal(0);
+            var coinsPerSecond = 0m;
             foreach (var frame in frameManager.frames)
             {
                 if (frame.Gnome != null)
@@ -1470,7 +1468,7 @@ namespace Manager
 
         public void AddEnergy()
         {
-            DataManager.instance.userData.MiniGameLivesCount = 3;
+            DataManager.instance.userData.MiniGameLivesCount = MiniGameLivesManager.MaxEnergyCount;
         }
 
         public void UpdateCoinsPerSecondText()
@@ -1564,13 +1562,13 @@ namespace Manager
 
         public void ShowMiniGameUnlockedTutorial()
         {
-            bool caneStartTutorial = false;
+            bool isTutorialScheduled = false;
             // The tutorial waits for the platform-unlock popup if it is open or queued. Otherwise
             // it starts at once, even while other popups are up.
             if (popupList.Count == 0 && popupQueue.Count == 0)
             {
                 this.MiniGameTutorial();
-                caneStartTutorial = true;
+                isTutorialScheduled = true;
             }
             else if (popupQueue.Count > 0)
             {
@@ -1583,7 +1581,7 @@ namespace Manager
                             this.MiniGameTutorial();
                         };
 
-                        caneStartTutorial = true;
+                        isTutorialScheduled = true;
                     }
                 }
             }
@@ -1598,12 +1596,12 @@ namespace Manager
                             this.MiniGameTutorial();
                         };
 
-                        caneStartTutorial = true;
+                        isTutorialScheduled = true;
                     }
                 }
             }
 
-            if(!caneStartTutorial)
+            if(!isTutorialScheduled)
             {
                 this.MiniGameTutorial();
             }
@@ -1620,11 +1618,11 @@ namespace Manager
 
         public void ShowGnomeBookUnlockedTutorial()
         {
-            bool caneStartTutorial = false;
+            bool isTutorialScheduled = false;
             if (popupList.Count == 0 && popupQueue.Count == 0)
             {
                 this.GnomeBookTutorial();
-                caneStartTutorial = true;
+                isTutorialScheduled = true;
             }
             else if (popupQueue.Count > 0)
             {
@@ -1637,7 +1635,7 @@ namespace Manager
                             this.GnomeBookTutorial();
                         };
 
-                        caneStartTutorial = true;
+                        isTutorialScheduled = true;
                     }
                 }
             }
@@ -1652,12 +1650,12 @@ namespace Manager
                             this.GnomeBookTutorial();
                         };
 
-                        caneStartTutorial = true;
+                        isTutorialScheduled = true;
                     }
                 }
             }
 
-            if(!caneStartTutorial)
+            if(!isTutorialScheduled)
             {
                 this.GnomeBookTutorial();
             }
@@ -1683,11 +1681,11 @@ namespace Manager
 
         public void CheckMiniSliderButtonView()
         {
-            int nextMiniGameLevel = DataManager.instance.userData.unlockLevel;
+            int unlockLevel = DataManager.instance.userData.unlockLevel;
 
             // The button shows once unlockLevel reaches MiniGameUnlockLevel (unlockLevel + 1 > 8
             // means 8 or more).
-            if (nextMiniGameLevel + 1 > MiniGameUnlockLevel)
+            if (unlockLevel + 1 > MiniGameUnlockLevel)
             {
                 this.miniGameButtonRectrsansform.gameObject.SetActive(true);
             }
@@ -1699,8 +1697,8 @@ namespace Manager
 
         public void CheckGnomeBookButtonView()
         {
-            int nextMiniGameLevel = DataManager.instance.userData.unlockLevel;
-            if (nextMiniGameLevel + 1 > GnomeBookUnlockLevel)
+            int unlockLevel = DataManager.instance.userData.unlockLevel;
+            if (unlockLevel + 1 > GnomeBookUnlockLevel)
             {
                 GnomeBookButton.gameObject.SetActive(true);
 
@@ -1850,9 +1848,9 @@ namespace Manager
         public void ShowMiniGameSlider()
         {
             AnalyticsTracker.Instance.TrackSceneButtonClick("Mini_game_button");
-            int nextMiniGameLevel = DataManager.instance.userData.unlockLevel;
+            int unlockLevel = DataManager.instance.userData.unlockLevel;
 
-            if (nextMiniGameLevel + 1 > MiniGameUnlockLevel)
+            if (unlockLevel + 1 > MiniGameUnlockLevel)
             {
                 this.MiniGameSlider.OpenButtonOn();
                 EventManager.FireEvent(EventManager.MINI_GAME, true);
@@ -2137,8 +2135,7 @@ namespace Manager
 
             // The pool is only read here. When it is empty a new prefab copy is made under the UI
             // canvas.
-            plusNumber = Instantiate(PlusNumberPrefab, uiCanvas.transform);
-            return plusNumber;
+            return Instantiate(PlusNumberPrefab, uiCanvas.transform);
         }
 
         public bool BlockTouchForTutorial()

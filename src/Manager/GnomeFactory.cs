@@ -238,7 +238,7 @@ namespace Manager {
 
     public GnomeAnimationInfo GetGnomeAnimInfo(int level) {
       // With debug on, every gnome gets the lvldebug animation whatever its real level.
-      return GnomeAnimation.Find(x => x.LevelId == ((debug == true) ? lvldebug : level));
+      return GnomeAnimation.Find(x => x.LevelId == (debug ? lvldebug : level));
     }
 
     public void DestroyGnome(Gnome gnome) {

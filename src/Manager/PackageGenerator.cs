@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using Items;
-using Manager;
 using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -87,18 +86,18 @@ public class PackageGenerator : MonoBehaviour
 
         CanGenerateGift = true;
         
-        EventManager.RegisterListener("tutorial_shown", new System.Action(CheckToGenerate));
-        EventManager.RegisterListener("tutorial_over", new System.Action(CheckToGenerate));
-        EventManager.RegisterListener("gnome_created", new Action(CheckToGenerate));
-        EventManager.RegisterListener("package_created", new Action(CheckToGenerate));
-        EventManager.RegisterListener("gnome_removed", new Action(CheckToGenerate));
+        EventManager.RegisterListener("tutorial_shown", CheckToGenerate);
+        EventManager.RegisterListener("tutorial_over", CheckToGenerate);
+        EventManager.RegisterListener("gnome_created", CheckToGenerate);
+        EventManager.RegisterListener("package_created", CheckToGenerate);
+        EventManager.RegisterListener("gnome_removed", CheckToGenerate);
         
-        EventManager.RegisterListener("level_up_animation_finish", new Action(CheckToGenerate));
+        EventManager.RegisterListener("level_up_animation_finish", CheckToGenerate);
     }
 
     public void RegisterBarrelEvent()
     {
-        EventManager.RegisterListener("buy_gnome", new System.Action(CheckToGenerate));
+        EventManager.RegisterListener("buy_gnome", CheckToGenerate);
     }
 
     public void PrepareGift(int level)
@@ -404,7 +403,7 @@ public class PackageGenerator : MonoBehaviour
 			SoundManager.Instance.PlaySingle(barrelSound, 0.4f, true);
             // A tap adds one step without starting the fast-forward chain.
             IncreaseProgress(1, false);
-            DataManager.instance.UpdateAchievementProgress(4, 1);
+            DataManager.instance.UpdateAchievementProgress(AchievementData.GOTTA_TAP_FAST, 1);
             GameController.instance.FxController.PlayBarrelTapAnimation();
         }
 

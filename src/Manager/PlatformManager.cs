@@ -92,35 +92,34 @@ namespace Manager
       if (Math.Abs(platformOldY - platformPos.y) > 0.1f)
       {
         platformOldY = platformPos.y;
-        float offestY = 1.3f;
+        float offsetY = 1.3f;
         // Fewer than 10 frames uses the higher offset. Example: 8 frames at level 3 gives 1.7 +
         // 0.125 = 1.825.
         if ((GameController.instance.frameManager.frames.Count - 6) < 4)
         {
-          offestY = 1.7f;
+          offsetY = 1.7f;
         }
         if (DataManager.instance.userData.level == 1)
         {
-          offestY += 0.1f;
+          offsetY += 0.1f;
         }
         else if (DataManager.instance.userData.level < 5)
         {
-          offestY += 0.125f;
+          offsetY += 0.125f;
         }
         else
         {
-          offestY += 0.015f;
+          offsetY += 0.015f;
         }
         // The sprite's bottom edge plus the offset, both scaled by the platform's vertical scale.
         var platformTopPos = new Vector2(platformPos.x,
-           platformPos.y - platformHeight / 2 * currentPlatform.transform.localScale.y + offestY* currentPlatform.transform.localScale.y);
+           platformPos.y - platformHeight / 2 * currentPlatform.transform.localScale.y + offsetY* currentPlatform.transform.localScale.y);
         var screenPos = mainCamera.WorldToViewportPoint(platformTopPos);
         var canvasSize = ((RectTransform)GameController.instance.uiCanvas.transform).sizeDelta;
         var canvasSizeHalf = new Vector2(canvasSize.x / 2, canvasSize.y / 2);
         // Maps viewport (0..1) to canvas units centred on the canvas middle. Example: viewport
         // (0.5, 0.75) on a 1080x1920 canvas gives (0, 480).
-        var proePos = new Vector2(screenPos.x * canvasSize.x, screenPos.y * canvasSize.y) - canvasSizeHalf;
-        progress.anchoredPosition = proePos;
+        progress.anchoredPosition = new Vector2(screenPos.x * canvasSize.x, screenPos.y * canvasSize.y) - canvasSizeHalf;
       }
     }
 

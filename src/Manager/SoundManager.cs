@@ -84,7 +84,7 @@ namespace Manager
         {
             if (PlayerPrefs.GetInt("MusicOff", 0) == 0)
             {
-                musicSource.volume = (float)(1 - PlayerPrefs.GetInt("MusicOff", 0));
+                musicSource.volume = 1 - PlayerPrefs.GetInt("MusicOff", 0);
             }
         }
 

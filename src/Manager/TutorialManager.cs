@@ -508,13 +508,12 @@ namespace Manager
 
         public void SetGnombookTutorialsSkins()
         {
-            // The LevelId used to pick the gnome animation.
-            var Gnomename = 4;
-            var gnome = GameController.instance.factory.GnomeAnimation.Find(x => x.LevelId == (Gnomename));
+            var gnomeLevelId = 4;
+            var gnome = GameController.instance.factory.GnomeAnimation.Find(x => x.LevelId == gnomeLevelId);
 
             if (gnome == null)
             {
-                print("FUCKIN gnome not found (Kit :D)" + Gnomename);
+                print("FUCKIN gnome not found (Kit :D)" + gnomeLevelId);
             }
 
             try
@@ -558,8 +557,8 @@ namespace Manager
 
         public void ShowHandOnBarrel()
         {
-            // Skipped once achievement slot 4 has any stars.
-            if (DataManager.instance.achievementData.starByAchievment[4] > 0) return;
+            // Skipped once the barrel-tapping achievement has any stars.
+            if (DataManager.instance.achievementData.starByAchievment[AchievementData.GOTTA_TAP_FAST] > 0) return;
 
             ShowHandTweenOnBarrell();
         }
@@ -849,7 +848,6 @@ namespace Manager
             }
 
             handRect.localScale = Vector3.one;
-            this.handTween = DOTween.Sequence();
             handTween = handRect.DOScale(1.3f, 0.5f).SetLoops(int.MaxValue, LoopType.Yoyo).SetEase(Ease.OutCirc).Play();
         }
 
@@ -868,7 +866,6 @@ namespace Manager
             if (handTweenBarrell == null)
             {
                 handRect.localScale = Vector3.one;
-                this.handTweenBarrell = DOTween.Sequence();
                 handTweenBarrell = handRect.DOScale(1.3f, 0.5f).SetLoops(int.MaxValue, LoopType.Yoyo).SetEase(Ease.OutCirc).Play();
             }
         }
@@ -923,16 +920,16 @@ namespace Manager
             {
                 GameController.instance.PopupBlocker.SetActive(true);
             }
-            float val = 0f;
+            float duration = 0f;
 
             Sequence seg = DOTween.Sequence();
             if (open)
             {
-                val = 0.4f;
+                duration = 0.4f;
                 // Starts from white so the fade to black is visible.
                 this.backgroundLockerImage.color = this.bgColorWhiteColor;
 
-                seg.Insert(0f, this.backgroundLockerImage.DOColor(this.bgColorBlackColor, val));
+                seg.Insert(0f, this.backgroundLockerImage.DOColor(this.bgColorBlackColor, duration));
                 seg.Play();
 
                 seg.onKill = SetBgColorBlack;
@@ -943,16 +940,16 @@ namespace Manager
 
                 // Forces the final black colour after 0.4 seconds even if the tween is killed.
                 // onKill above does the same.
-                Invoke("SetBgColorBlack", val);
+                Invoke("SetBgColorBlack", duration);
                 this.backgroundLockerImage.gameObject.SetActive(true);
             }
             else
             {
-                val = 0.3f;
+                duration = 0.3f;
 
                 this.backgroundLockerImage.color = this.bgColorBlackColor;
 
-                seg.Insert(0f, this.backgroundLockerImage.DOColor(this.bgColorWhiteColor, val));
+                seg.Insert(0f, this.backgroundLockerImage.DOColor(this.bgColorWhiteColor, duration));
                 seg.Play();
 
                 seg.onComplete = () =>
