@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine.SocialPlatforms;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using I2.Loc;
 using UnityEngine.UI;
-using UI;
 
 namespace UI {
 	/// <summary>

@@ -118,8 +118,7 @@ namespace UI
             int upgradeLvl = DataManager.instance.userData.gnomeUpgradeByLevel[giftLevel.ToString()];
             if (upgradeLvl > 1)
             {
-                string skinName = GnomeAnima.initialSkinName;
-                skinName = skinName + "H" + (upgradeLvl - 1);
+                string skinName = GnomeAnima.initialSkinName + "H" + (upgradeLvl - 1);
                 // The upgraded skin is applied only if the skeleton data contains it; otherwise
                 // the initial skin stays.
                 if (GnomeAnima.Skeleton.data.FindSkin(skinName) != null)
@@ -220,10 +219,10 @@ namespace UI
                 float xp = (0.5f * Mathf.Pow(giftLevel - 1, 2) + 0.5f * (giftLevel - 1)); // level up XP formula. Dont erase that
                 GameController.instance.UpdateXP((int)xp);
             }
-            CustomEventParams param1 = new CustomEventParams();
-            param1.AddParam("Level", giftLevel);
+            CustomEventParams eventParams = new CustomEventParams();
+            eventParams.AddParam("Level", giftLevel);
             string key = isFromShop ? "$Purple_gift_gnome" : "$Golden_gift_gnome";
-            DevToDev.Analytics.CustomEvent(key, param1);
+            DevToDev.Analytics.CustomEvent(key, eventParams);
             // The creature is created in Hide, so every path that closes the popup grants the
             // prize, including closing without an upgrade.
             GameController.instance.factory.CreateGnome(giftLevel, frameIndex);

@@ -98,17 +98,17 @@ namespace UI
 
         public void SetGnomInfo(int lvl)
         {
-            GnomeAnimationInfo render = GameController.instance.factory.GnomeAnimation.Find((GnomeAnimationInfo x) => x.LevelId == lvl);
+            GnomeAnimationInfo animationInfo = GameController.instance.factory.GnomeAnimation.Find(x => x.LevelId == lvl);
                     
-            if (render == null)
+            if (animationInfo == null)
             {
                 print("FUCKIN gnome not found (Evlerix :D)" + lvl);
             }
             try
             {
                 GnomeAnima.gameObject.SetActive(true);
-                GnomeAnima.skeletonDataAsset = render.Data;
-                GnomeAnima.initialSkinName = render.AnimationName;
+                GnomeAnima.skeletonDataAsset = animationInfo.Data;
+                GnomeAnima.initialSkinName = animationInfo.AnimationName;
                 GnomeAnima.transform.localScale = 0.35f * Vector3.one;
                 GnomeAnima.Initialize(true);
                 index.text = lvl.ToString();
@@ -128,7 +128,7 @@ namespace UI
             {
                 if (indexNumber == 2)
                 {
-                    shopPrices.Add(level, ((decimal)1000).ToString());
+                    shopPrices.Add(level, DataManager.SHOP_FIRST_COST.ToString());
                 }
                 else if (indexNumber == 1)
                 {
@@ -136,8 +136,7 @@ namespace UI
                 }
                 else
                 {
-                    var _price = DataManager.instance.gnomePriceInShopByLevel[indexNumber];
-                    shopPrices.Add(level, _price.ToString());
+                    shopPrices.Add(level, DataManager.instance.gnomePriceInShopByLevel[indexNumber].ToString());
                 }
             }
 
@@ -156,8 +155,7 @@ namespace UI
             Debug.Log("upgradeLevel = " + upgradeLevel);
             if (upgradeLevel > 1)
             {
-                string animationName = GnomeAnima.initialSkinName;
-                animationName = animationName + "H" + (upgradeLevel - 1);
+                string animationName = GnomeAnima.initialSkinName + "H" + (upgradeLevel - 1);
                 Debug.Log("animationname = " + animationName + " skin: " + GnomeAnima.Skeleton.data.FindSkin(animationName) + " :");
                 if (GnomeAnima.Skeleton.data.FindSkin(animationName) != null)
                 {
@@ -376,26 +374,25 @@ namespace UI
                 dataManager.Buy(shopCost);
             
             if(indexNumber > 1 || UpgradeLevel > 1) {
-                if (shopCost == ((decimal)1000))
+                if (shopCost == DataManager.SHOP_FIRST_COST)
                 {
                     
                     shopCosts[level] = DataManager.instance.gnomePriceInShopByLevel[indexNumber].ToString();
                 }
                 else
                 {
-                    shopCost *= (decimal)1.15;
+                    shopCost *= DataManager.SHOP_ITEM_COST_MULTIPLYER;
                     shopCosts[level] = shopCost.ToString();
                 }
             }
             else
             {
-                var coefficient = 3;
-                shopCosts[level] = (decimal.Parse(shopCosts["2"]) /coefficient).ToString();
+                shopCosts[level] = (decimal.Parse(shopCosts["2"]) / DataManager.SHOP_COST_MULTIPLYER).ToString();
             }
     
             GameController.instance.gnomeBookPopup.SetSkinForToolAnimation(level, UpgradeLevel);
             CheckToEnableBuyButton();
-            DataManager.instance.UpdateAchievementProgress(2, 1); // 2-тип ачивки (прокачка гнома) | 1-значение ачивки
+            DataManager.instance.UpdateAchievementProgress(AchievementData.TINY_SPENDER, 1); // 2-тип ачивки (прокачка гнома) | 1-значение ачивки
             SoundManager.Instance.PlaySingle(WaponUpgradeAudioClip, 0.4f, true);
 
             //Full upgrade animation
@@ -406,7 +403,7 @@ namespace UI
 
             Sequence seq = DOTween.Sequence();
             seq.Insert(0, BackgroundImageRectTransform.DOLocalRotate(Vector3.forward * -6.85f, 1f).SetEase(BackgroundAnimationCurve));
-            seq.Insert(1, BackgroundImageRectTransform.DOLocalRotate(Vector3.back * (-1), 0.09f).SetEase(Ease.InOutSine).SetLoops(2, LoopType.Yoyo));
+            seq.Insert(1, BackgroundImageRectTransform.DOLocalRotate(Vector3.forward, 0.09f).SetEase(Ease.InOutSine).SetLoops(2, LoopType.Yoyo));
             seq.Insert(1, BackgroundImageRectTransform.DOLocalMove(Vector3.left * 50, 0.08f).SetEase(Ease.OutCubic));
             seq.Insert(1.08f, BackgroundImageRectTransform.DOLocalMove(Vector3.right * 20, 0.05f));
             seq.Insert(1.13f, BackgroundImageRectTransform.DOLocalMove(Vector3.zero, 0.05f));
@@ -473,14 +470,14 @@ namespace UI
                 transform.SetSiblingIndex(indexOfList);
             };
 
-            Sequence s = DOTween.Sequence();
+            Sequence hammerSequence = DOTween.Sequence();
             GameController.instance.gnomeBookPopup.HummerAnimation(indexNumber, UpgradeLevel, gnomeRectTransform);
-            s.InsertCallback(2f,()=>
+            hammerSequence.InsertCallback(2f,()=>
             {
                 GameController.instance.gnomeBookPopup.HummerUpdateAnimGameObject.gameObject.SetActive(false);
                 seq.Play();
             });
-            s.Play();
+            hammerSequence.Play();
 
 
             
@@ -511,11 +508,11 @@ namespace UI
             DataManager.instance.SynchLocalProgress();
             DataManager.instance.SaveProgressToFirebase();
 
-            var p = new CustomEventParams();
-            p.AddParam("Price", shopCosts[level]);
-            p.AddParam("Level", level);
-            p.AddParam("Upgrade Level", UpgradeLevel);
-            Analytics.CustomEvent("$Gnome_upgrade", p);
+            var eventParams = new CustomEventParams();
+            eventParams.AddParam("Price", shopCosts[level]);
+            eventParams.AddParam("Level", level);
+            eventParams.AddParam("Upgrade Level", UpgradeLevel);
+            Analytics.CustomEvent("$Gnome_upgrade", eventParams);
         }
 
         public void SetBuyButtonText(decimal coins)

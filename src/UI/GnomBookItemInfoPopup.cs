@@ -21,20 +21,20 @@ namespace UI
         public void SetActiveGnomeAnimation(int lvl)
         {
             level = lvl;
-            GnomeAnimationInfo render = GameController.instance.factory.GnomeAnimation.Find((GnomeAnimationInfo x) => x.LevelId == lvl);
+            GnomeAnimationInfo animationInfo = GameController.instance.factory.GnomeAnimation.Find(x => x.LevelId == lvl);
                     
-            if (render == null)
+            if (animationInfo == null)
             {
                 print("FUCKIN gnome not found (Evlerix :D)" + lvl);
             }
 
-            // When no animation exists for the level, render is null and the first use below
+            // When no animation exists for the level, animationInfo is null and the first use below
             // throws; the catch swallows it and the popup stays closed.
             try
             {
                 GnomeAnima.gameObject.SetActive(true);
-                GnomeAnima.skeletonDataAsset = render.Data;
-                GnomeAnima.initialSkinName = render.AnimationName;
+                GnomeAnima.skeletonDataAsset = animationInfo.Data;
+                GnomeAnima.initialSkinName = animationInfo.AnimationName;
                 GnomeAnima.transform.localScale = 0.6f * Vector3.one;
                 GnomeAnima.Initialize(true);
                 index.text = lvl.ToString();
@@ -55,10 +55,9 @@ namespace UI
            
                 if (upgradeLevel > 1)
                 {
-                    string animationName = GnomeAnima.initialSkinName;
                     // Upgrade level 3 on skin "X" looks for "XH2". Level 1 keeps the initial skin,
                     // and a missing skin leaves the current one.
-                    animationName = animationName + "H" + (upgradeLevel-1);
+                    string animationName = GnomeAnima.initialSkinName + "H" + (upgradeLevel-1);
                     if (GnomeAnima.Skeleton.data.FindSkin(animationName) != null)
                     {
                         GnomeAnima.Skeleton.SetSkin(animationName);

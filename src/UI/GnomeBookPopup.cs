@@ -239,15 +239,15 @@ namespace UI
             seq.Insert(0, rectTransformHammer.DOScale(Vector3.one * 0.725f, 0.4f).SetEase(HummerScaleAnimationCurve));
             seq.Insert(0, rectTransformHammer.DOLocalMove(Vector3.up * 60, 0.5f).SetLoops(3,LoopType.Yoyo).SetEase(Ease.InOutSine));
             seq.Insert(0.3f, rectTransformHammer.DOLocalRotate(Vector3.forward * 70, 1.5f).SetEase(HummerRotationAnimationCurve));
-            seq.Insert(1.75f, rectTransformHammer.DOScale(Vector3.one * 0, 0.3f));
+            seq.Insert(1.75f, rectTransformHammer.DOScale(Vector3.zero, 0.3f));
 
             // Move hammer to gnome
-            var temptransform = gnomeRectTransform.parent;
+            var originalParent = gnomeRectTransform.parent;
             // Briefly reparenting to this popup gives the gnome's anchored position in this
             // popup's space; the original parent is restored at once.
             gnomeRectTransform.SetParent(transform);
             var destination = gnomeRectTransform.anchoredPosition;
-            gnomeRectTransform.SetParent(temptransform);
+            gnomeRectTransform.SetParent(originalParent);
 
             // Targets 50 units above the gnome so the hammer lands over it.
             seq.Insert(1.75f, NewHummerImage.GetComponent<RectTransform>().DOLocalMove(destination + Vector2.up * 50, 0.3f));

@@ -68,7 +68,7 @@ namespace UI
             {
                 if (this.level == 2)
                 {
-                    costs.Add(level, new decimal(1000).ToString());
+                    costs.Add(level, DataManager.SHOP_FIRST_COST.ToString());
                 }
                 else
                 {
@@ -85,12 +85,11 @@ namespace UI
         public void CheckToEnableBuyButton()
         {
             DataManager dataManager = DataManager.instance;
-            string str = this.level.ToString();
             // Price is stored as text in user data and reparsed on each refresh.
-            decimal num1 = decimal.Parse(dataManager.userData.shopGnomeCosts[str]);
-            this.SetBuyButtonText(num1);
-            bool flag = dataManager.HasEnoughCoins(num1);
-            if (flag)
+            decimal cost = decimal.Parse(dataManager.userData.shopGnomeCosts[this.level.ToString()]);
+            this.SetBuyButtonText(cost);
+            bool hasEnoughCoins = dataManager.HasEnoughCoins(cost);
+            if (hasEnoughCoins)
             {
                 this.buyButton.image.sprite = this.enabledBtn;
                 this.coinbackgroundImage.color = this.enabledBtnColor;
@@ -100,32 +99,32 @@ namespace UI
                 this.buyButton.image.sprite = this.disabledBtn;
                 this.coinbackgroundImage.color = this.disabledBtnColor;
             }
-            this.enabledTextRectTransform.gameObject.SetActive(flag);
-            this.disabledLockImage.gameObject.SetActive(!flag);
+            this.enabledTextRectTransform.gameObject.SetActive(hasEnoughCoins);
+            this.disabledLockImage.gameObject.SetActive(!hasEnoughCoins);
             // The free-video button is offered only on the last one to three entries, by sibling
             // position: one for 2 items, two for 3, three for more.
             int count = GameController.instance.Market.gnomeItems.Count;
-            int num2 = this.transform.GetSiblingIndex() + 1;
+            int position = this.transform.GetSiblingIndex() + 1;
             if (count > 1)
             {
                 switch (count)
                 {
                     case 2:
-                        if (num2 == count)
+                        if (position == count)
                         {
                             this.freeButton.gameObject.SetActive(true);
                             break;
                         }
                         break;
                     case 3:
-                        if (num2 >= count - 1 && num2 <= count)
+                        if (position >= count - 1 && position <= count)
                         {
                             this.freeButton.gameObject.SetActive(true);
                             break;
                         }
                         break;
                     default:
-                        if (num2 >= count - 2 && num2 <= count)
+                        if (position >= count - 2 && position <= count)
                         {
                             this.freeButton.gameObject.SetActive(true);
                             break;
@@ -148,7 +147,7 @@ namespace UI
             }
             // The "new" badge is only for the last entry and only while the shop plus marker is
             // active.
-            if (num2 == count)
+            if (position == count)
             {
                 if (GameController.instance.shopPlus.activeInHierarchy)
                     this.newImage.gameObject.SetActive(true);
@@ -187,18 +186,18 @@ namespace UI
                         rect.DOScale(1f, 0.2f).SetEase(Ease.InCubic);
                     });
                     // Analytics takes an int, so the price is clamped to int.MaxValue.
-                    int price = cost < new decimal(int.MaxValue) ? (int)cost : int.MaxValue;
+                    int price = cost < int.MaxValue ? (int)cost : int.MaxValue;
                     DevToDev.Analytics.InAppPurchase("buy_gnome", "buy", 1, price, "gold");
                     data.Buy(cost);
                     // A 1000 price is treated as the opening price and jumps to the level's table
                     // price; every other purchase raises it 15%, so 2000 becomes 2300.
-                    if (cost == new decimal(1000))
+                    if (cost == DataManager.SHOP_FIRST_COST)
                     {
                         shopGnomeCosts[key] = DataManager.instance.gnomePriceInShopByLevel[level].ToString();
                     }
                     else
                     {
-                        cost = cost * new decimal(1.15);
+                        cost = cost * DataManager.SHOP_ITEM_COST_MULTIPLYER;
                         shopGnomeCosts[key] = cost.ToString();
                     }
                     SetBuyButtonText(decimal.Parse(shopGnomeCosts[key]));
@@ -261,8 +260,7 @@ namespace UI
             int upgradeLevel = DataManager.instance.userData.gnomeUpgradeByLevel[level.ToString()];
             if (upgradeLevel > 1)
             {
-                var skinName = GnomeAnima.initialSkinName;
-                skinName = skinName + "H" + (upgradeLevel - 1);
+                var skinName = GnomeAnima.initialSkinName + "H" + (upgradeLevel - 1);
                 if (GnomeAnima.Skeleton.data.FindSkin(skinName) != null)
                 {
                     GnomeAnima.Skeleton.SetSkin(skinName);

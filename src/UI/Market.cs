@@ -86,7 +86,7 @@ namespace UI
             {
                 FreeButoonShowCountList = new List<int> ();
                 CantShowFreeButtonList = new List<bool> ();
-                for(int i = 0, g = GameController.instance.factory.GnomeAnimation.Count; i < g; i++)
+                for(int i = 0; i < GameController.instance.factory.GnomeAnimation.Count; i++)
                 {
                     FreeButoonShowCountList.Add(2);
                     CantShowFreeButtonList.Add(true);
@@ -104,14 +104,13 @@ namespace UI
 
         public void LoadFreeButtomState()
         {
-            if(string.IsNullOrEmpty(PlayerPrefs.GetString("FreeButtonsSaveForm")) == true)
+            if(string.IsNullOrEmpty(PlayerPrefs.GetString("FreeButtonsSaveForm")))
             {
                 return;
             }
             FreeButoonShowCountList = new List<int>();
             CantShowFreeButtonList = new List<bool>();
-            FreeButtonsSaveForm  saveForm = new FreeButtonsSaveForm();
-            saveForm =    JsonUtility.FromJson<FreeButtonsSaveForm>(PlayerPrefs.GetString("FreeButtonsSaveForm"));
+            FreeButtonsSaveForm saveForm = JsonUtility.FromJson<FreeButtonsSaveForm>(PlayerPrefs.GetString("FreeButtonsSaveForm"));
             FreeButoonShowCountList = saveForm.FreeButoonShowCountList;
             CantShowFreeButtonList = saveForm.CantShowFreeButtonList;
             // The saved value is overwritten after reading, so a second load finds nothing and
@@ -242,10 +241,10 @@ namespace UI
         {
             // Ticks every second, effectively without end, until the gift unlocks.
             giftTimer = UnityTimer.Instance.Init(1, int.MaxValue, CalculateAndShowGiftTime);
-            long temp;
-            if (long.TryParse(DataManager.instance.userData.giftTime, out temp))
+            long giftTimeBinary;
+            if (long.TryParse(DataManager.instance.userData.giftTime, out giftTimeBinary))
             {
-                DateTime lastTime = DateTime.FromBinary(temp);
+                DateTime lastTime = DateTime.FromBinary(giftTimeBinary);
                 TimeSpan timeDiference = DateTime.Now.Subtract(lastTime);
                 // Time away from the shop is subtracted from the stored remainder; a clock set
                 // back gives a non-positive value and is ignored.
@@ -253,7 +252,7 @@ namespace UI
                 giftLeftTime = DataManager.instance.userData.giftLeftTime;
                 if (passedSeconds > 0)
                 {
-                    giftLeftTime -= (int)passedSeconds;
+                    giftLeftTime -= passedSeconds;
                     DataManager.instance.userData.giftLeftTime = giftLeftTime;
                     DataManager.instance.SynchLocalProgress();
                 }

@@ -1,7 +1,6 @@
 namespace UI
 {
     using Manager;
-    using UI;
     using UnityEngine;
 
     public class NotEnoughLandPopup : Popup

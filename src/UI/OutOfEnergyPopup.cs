@@ -1,7 +1,6 @@
 namespace UI
 {
     using Manager;
-    using UI;
     using UnityEngine;
     using UnityEngine.UI;
 
@@ -43,10 +42,10 @@ namespace UI
         /// </summary>
         public string CalculateAndShowTime()
         {
-            int tempTime = DataManager.instance.userData.MiniGameLivesTimeCounter;
-            int h = tempTime / 3600;
-            int m = (tempTime - h * 3600) / 60;
-            int s = tempTime - h * 3600 - m * 60;
+            int secondsLeft = DataManager.instance.userData.MiniGameLivesTimeCounter;
+            int h = secondsLeft / 3600;
+            int m = (secondsLeft - h * 3600) / 60;
+            int s = secondsLeft - h * 3600 - m * 60;
             if (TimerText != null)
             {
                 TimerText.text = string.Format("{0:00}:{1:00}:{2:00}", h, m, s);

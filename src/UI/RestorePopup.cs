@@ -27,8 +27,7 @@ namespace UI
             MemoryStream memoryStream = new MemoryStream();
             BinaryFormatter binaryFormatter = new BinaryFormatter();
             binaryFormatter.Serialize(memoryStream, _userData);
-            string combinedString = Convert.ToBase64String(memoryStream.ToArray());
-            PlayerPrefs.SetString("UserData", combinedString);
+            PlayerPrefs.SetString("UserData", Convert.ToBase64String(memoryStream.ToArray()));
             
             GameController.instance.RestartGame();
         }

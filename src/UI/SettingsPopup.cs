@@ -86,16 +86,13 @@ namespace UI
             // The image is shown while the feature is on and hidden while it is off. Its label
             // switches between the localized on and off strings.
             soundBtn.gameObject.SetActive(!IsSoundOff);
-            var str = IsSoundOff ? LocalizationManager.GetTranslation("Sheet1/Settings_button_1_off") : LocalizationManager.GetTranslation("Sheet1/Settings_button_1_on");
-            soundTxt.text = str;
+            soundTxt.text = IsSoundOff ? LocalizationManager.GetTranslation("Sheet1/Settings_button_1_off") : LocalizationManager.GetTranslation("Sheet1/Settings_button_1_on");
 
             musicBtn.gameObject.SetActive(!IsMusicOff);
-            str = IsMusicOff ? LocalizationManager.GetTranslation("Sheet1/Settings_button_2_off") : LocalizationManager.GetTranslation("Sheet1/Settings_button_2_on");
-            musicTxt.text = str;
+            musicTxt.text = IsMusicOff ? LocalizationManager.GetTranslation("Sheet1/Settings_button_2_off") : LocalizationManager.GetTranslation("Sheet1/Settings_button_2_on");
 
             vibrationBtn.gameObject.SetActive(!IsVibrationOff);
-            str = IsVibrationOff ? LocalizationManager.GetTranslation("Sheet1/Settings_button_3_off") : LocalizationManager.GetTranslation("Sheet1/Settings_button_3_on");
-            vibrationTxt.text = str;
+            vibrationTxt.text = IsVibrationOff ? LocalizationManager.GetTranslation("Sheet1/Settings_button_3_off") : LocalizationManager.GetTranslation("Sheet1/Settings_button_3_on");
 
             notificationToggle.isOn = !IsNotificationsOff;
         }
@@ -196,8 +193,7 @@ namespace UI
             AnalyticsTracker.Instance.TrackPopupButtonClick(EventName.Sound_button.ToString(), GetType().Name);
             IsSoundOff = !IsSoundOff;
             soundBtn.gameObject.SetActive(!IsSoundOff);
-            var str = IsSoundOff ? LocalizationManager.GetTranslation("Sheet1/Settings_button_1_off") : LocalizationManager.GetTranslation("Sheet1/Settings_button_1_on");
-            soundTxt.text = str;
+            soundTxt.text = IsSoundOff ? LocalizationManager.GetTranslation("Sheet1/Settings_button_1_off") : LocalizationManager.GetTranslation("Sheet1/Settings_button_1_on");
             PlayerPrefs.SetInt("SoundOff", IsSoundOff ? 1 : 0);
         }
 
@@ -207,8 +203,7 @@ namespace UI
             AnalyticsTracker.Instance.TrackPopupButtonClick(EventName.Music_button.ToString(), GetType().Name);
             IsMusicOff = !IsMusicOff;
             musicBtn.gameObject.SetActive(!IsMusicOff);
-            var str = IsMusicOff ? LocalizationManager.GetTranslation("Sheet1/Settings_button_2_off") : LocalizationManager.GetTranslation("Sheet1/Settings_button_2_on");
-            musicTxt.text = str;
+            musicTxt.text = IsMusicOff ? LocalizationManager.GetTranslation("Sheet1/Settings_button_2_off") : LocalizationManager.GetTranslation("Sheet1/Settings_button_2_on");
             PlayerPrefs.SetInt("MusicOff", IsMusicOff ? 1 : 0);
             // The second argument is passed as false and the handler reads IsMusicOff itself, so
             // this assignment must come before the event fires.
@@ -221,8 +216,7 @@ namespace UI
             AnalyticsTracker.Instance.TrackPopupButtonClick(EventName.Vibration_button.ToString(), GetType().Name);
             IsVibrationOff = !IsVibrationOff;
             vibrationBtn.gameObject.SetActive(!IsVibrationOff);
-            var str = IsVibrationOff ? LocalizationManager.GetTranslation("Sheet1/Settings_button_3_off") : LocalizationManager.GetTranslation("Sheet1/Settings_button_3_on");
-            vibrationTxt.text = str;
+            vibrationTxt.text = IsVibrationOff ? LocalizationManager.GetTranslation("Sheet1/Settings_button_3_off") : LocalizationManager.GetTranslation("Sheet1/Settings_button_3_on");
             PlayerPrefs.SetInt("VibrationOff", IsVibrationOff ? 1 : 0);
         }
 

@@ -191,13 +191,13 @@ namespace UI
         {
             // Only the flags collected here count. This does not include the bundle, the
             // remove-ads button or barrels 2 to 4.
-            var activeNumbers = new[] { unlimtedEnargy.activeSelf, permanent2x.activeSelf, moreChests.activeSelf, fasterBarrels.activeSelf, tapToMerge.activeSelf, autoFastForward.activeSelf };
+            var activeOffers = new[] { unlimtedEnargy.activeSelf, permanent2x.activeSelf, moreChests.activeSelf, fasterBarrels.activeSelf, tapToMerge.activeSelf, autoFastForward.activeSelf };
 
-            print(activeNumbers);
+            print(activeOffers);
 
             // This is true only when exactly four of the six offers are active and the first
             // barrel offer is also showing.
-            return activeNumbers.Count(x => x == true) == 4 && betterBarrels1.activeSelf;
+            return activeOffers.Count(x => x) == 4 && betterBarrels1.activeSelf;
             
         }
 

@@ -51,18 +51,18 @@ namespace UI
 
 		public void SetActiveGnomeAnimation ( int lvl )
 		{
-			GnomeAnimationInfo glav = GameController.instance.factory.GnomeAnimation.Find(x => x.LevelId == lvl);
-			// When no animation matches, glav is null and the try below catches and logs the
+			GnomeAnimationInfo animationInfo = GameController.instance.factory.GnomeAnimation.Find(x => x.LevelId == lvl);
+			// When no animation matches, animationInfo is null and the try below catches and logs the
 			// resulting exception, so the animation still activates but keeps its previous data.
-			if (glav == null)
+			if (animationInfo == null)
             {
 				print("FUCKIN gnome not found (Dev :D)" + lvl);
 			}
 			try
 			{
 				GnomeAnima.gameObject.SetActive(true);
-       				GnomeAnima.skeletonDataAsset = glav.Data;
-				GnomeAnima.initialSkinName = glav.AnimationName;
+       				GnomeAnima.skeletonDataAsset = animationInfo.Data;
+				GnomeAnima.initialSkinName = animationInfo.AnimationName;
 				GnomeAnima.gameObject.transform.localScale = 1f * Vector3.one;
                 		GnomeAnima.Initialize (true);
 			}
