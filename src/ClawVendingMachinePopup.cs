@@ -32,7 +32,7 @@ public class ClawVendingMachinePopup : Popup
     public void CloseButtonOn()
     {
         // The scene name must match the one loaded in OpenButtonOn.
-        var LoadedScene = SceneManager.UnloadSceneAsync("ClawVendingMachine");
+        SceneManager.UnloadSceneAsync("ClawVendingMachine");
         Destroy(_tempGameObject);
         Manager.SoundManager.Instance.PlayGameMusic();
         Manager.GameController.instance.ClosePopup(this);
@@ -40,16 +40,16 @@ public class ClawVendingMachinePopup : Popup
 
         // Objects registered in ListOfRectTransforms are destroyed on close; the list itself is
         // recreated on enable.
-        foreach (var rectTransforms in ListOfRectTransforms)
+        foreach (var rectTransform in ListOfRectTransforms)
         {
-            Destroy(rectTransforms.gameObject);
+            Destroy(rectTransform.gameObject);
         }
     }
 
     public void OpenButtonOn()
     {
         IsOpen = true;
-        var LoadedScene = SceneManager.LoadSceneAsync("ClawVendingMachine", LoadSceneMode.Additive);
+        SceneManager.LoadSceneAsync("ClawVendingMachine", LoadSceneMode.Additive);
         Manager.SoundManager.Instance.PlayClawMusic();
         Manager.GameController.instance.OpenPopup(this);
     }

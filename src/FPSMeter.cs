@@ -25,7 +25,6 @@ public class FPSMeter : MonoBehaviour
         float ms = _deltaTime * 1000.0f;
         // Before the first update _deltaTime is zero, which would make this infinity.
         float fps = 1.0f / _deltaTime;
-        string text = string.Format("{0:0.0} ms ({1:0.} fps)", ms, fps);
-        _text.text = text;
+        _text.text = string.Format("{0:0.0} ms ({1:0.} fps)", ms, fps);
     }
 }

@@ -91,8 +91,7 @@ public class GnomeMiniSliderItem : MonoBehaviour
         int upgradeLevel = DataManager.instance.userData.gnomeUpgradeByLevel[_level.ToString()];
         if (upgradeLevel > 1)
         {
-            var skinName = GnomSkeletonGraphic.initialSkinName;
-            skinName = skinName + "H" + (upgradeLevel - 1);
+            var skinName = GnomSkeletonGraphic.initialSkinName + "H" + (upgradeLevel - 1);
             if (GnomSkeletonGraphic.Skeleton.data.FindSkin(skinName) != null)
             {
                 GnomSkeletonGraphic.Skeleton.SetSkin(skinName);

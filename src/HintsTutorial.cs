@@ -194,20 +194,20 @@ public class HintsTutorial : MonoBehaviour {
     _handAnimationSequance.Play();
   }
   
-  private void MergeGnomes(Transform pos1, Transform pos2) {
+  private void MergeGnomes(Transform fromTransform, Transform toTransform) {
     _handAnimationSequance.Kill();
     _handAnimationSequance = DOTween.Sequence();
     
     HandRectTransform.localScale = Vector3.one;
     HandRectTransform.GetComponent<Image>().color = Color.clear;
 
-    HandRectTransform.anchoredPosition = GetPositionOnUI(pos1);
+    HandRectTransform.anchoredPosition = GetPositionOnUI(fromTransform);
     
     // Waits 0.35 s so the fade-in is partly done before the hand starts sliding; each loop jumps
-    // back to pos1.
+    // back to the first gnome.
     _handAnimationSequance.Insert(
       0.35f,
-      HandRectTransform.DOAnchorPos(GetPositionOnUI(pos2), 1f)
+      HandRectTransform.DOAnchorPos(GetPositionOnUI(toTransform), 1f)
         .SetLoops(int.MaxValue)
     );
     

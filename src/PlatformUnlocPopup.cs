@@ -100,7 +100,7 @@ public class PlatformUnlocPopup : Popup
         {
             // Each slider fills between its milestone and the next, so there must be one more
             // level label than sliders; example: level 20 between 19 and 22 gives 1/3.
-            ProgressSliders[i].value = Mathf.Clamp((float)(level - levelsArr[i]) / (float)(levelsArr[i + 1] - levelsArr[i]), 0, 1);
+            ProgressSliders[i].value = Mathf.Clamp((float)(level - levelsArr[i]) / (levelsArr[i + 1] - levelsArr[i]), 0, 1);
         }
     }
 
@@ -124,12 +124,12 @@ public class PlatformUnlocPopup : Popup
         CloseButton.interactable = false;
         int unlockPlatformLevel = DataManager.instance.userData.level;
         // The reward base is coins per second times both coin multipliers, captured at close time.
-        decimal rewardCoins = GameController.instance.GetCoinsPerSecond() * (decimal)GameController.instance.coinXer *  (decimal)DataManager.instance.userData.coinXer ;
+        decimal rewardCoins = GameController.instance.GetCoinsPerSecond() * GameController.instance.coinXer * DataManager.instance.userData.coinXer;
         onHide += () =>
         {
-            int level_1 = int.Parse(LevelsTextList[1].text);
-            int level_2 = int.Parse(LevelsTextList[2].text);
-            int level_3 = int.Parse(LevelsTextList[3].text);
+            int secondMilestone = int.Parse(LevelsTextList[1].text);
+            int thirdMilestone = int.Parse(LevelsTextList[2].text);
+            int fourthMilestone = int.Parse(LevelsTextList[3].text);
 
             switch (unlockPlatformLevel)
             {
@@ -150,15 +150,15 @@ public class PlatformUnlocPopup : Popup
             // third 110x, the fourth doubled production.
             if(unlockPlatformLevel > 8)
             {
-                if(unlockPlatformLevel == level_1)
+                if(unlockPlatformLevel == secondMilestone)
                 {
                     RewardCoin(rewardCoins * 80);
                 }
-                else if(unlockPlatformLevel == level_2)
+                else if(unlockPlatformLevel == thirdMilestone)
                 {
                     RewardCoin(rewardCoins * 110);
                 }
-                else if(unlockPlatformLevel == level_3)
+                else if(unlockPlatformLevel == fourthMilestone)
                 {
                     RewardDoubleCoinProduction();
                 }

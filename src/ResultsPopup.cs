@@ -46,14 +46,14 @@ public class ResultsPopup : Popup
         AnalyticsTracker.Instance.TrackPopupButtonClick("Continue_button",GetType().Name);
         MiniGameController.Instance.LoadMain();
 
-        var dateTime = MiniGameController.GameLevel;
+        var gameLevel = MiniGameController.GameLevel;
         double duration = MiniGameController.Instance.ScoreController.SurviveTime;
 
         LocationEventParams eventParams = new LocationEventParams();
         // A run counts as successful when at least one star was earned. Coins use
         // scoreWithPrecent, so the value depends on how far the star coroutine got.
         eventParams.SetSuccessfulCompletion(_starCount > 0);
-        eventParams.SetDuration((long)(int)duration);
+        eventParams.SetDuration((int)duration);
         eventParams.SetEarned(new Dictionary<string, int>
         {
             {"Star", _starCount},
@@ -61,7 +61,7 @@ public class ResultsPopup : Popup
         });
 
         // The level name uses GameLevel minus one.
-        Analytics.EndProgressionEvent($"Level {dateTime-1}", eventParams);
+        Analytics.EndProgressionEvent($"Level {gameLevel-1}", eventParams);
         
         CaclOpenCount();
     }
@@ -113,7 +113,7 @@ public class ResultsPopup : Popup
         scoreWithPrecent = MiniGameController.Instance.ScoreController.Score;
 
         SoundManager.Instance.StopTimer();
-        StartCoroutine(WaitAndCalcStars1(_starCount));
+        StartCoroutine(WaitAndCalcStars(_starCount));
     }
 
     /// <summary>
@@ -185,16 +185,16 @@ public class ResultsPopup : Popup
     {
         int tempScore = int.Parse(ScoreText.text);
 
-        double tempRandom = 0;
+        double maxStep = 0;
         if (ScoreText.text.Length > 3)
         {
-            tempRandom = System.Math.Pow(10, ScoreText.text.Length - 3);
+            maxStep = System.Math.Pow(10, ScoreText.text.Length - 3);
         }
         else
         {
-            tempRandom = 5;
+            maxStep = 5;
         }
-        tempScore += Random.Range(0, System.Convert.ToInt32(tempRandom) + 1);
+        tempScore += Random.Range(0, System.Convert.ToInt32(maxStep) + 1);
 
         // On the final pass, once _lastFrame is set, big gaps are skipped by adding 1000 times
         // (target divided by current); a count still at zero skips nothing.
@@ -228,7 +228,7 @@ public class ResultsPopup : Popup
         StartCoroutine(WaitAndUpdateScore());
     }
 
-    private IEnumerator WaitAndCalcStars1(int starCount)
+    private IEnumerator WaitAndCalcStars(int starCount)
     {
         if (starCount > 0)
         {

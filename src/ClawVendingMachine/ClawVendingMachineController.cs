@@ -247,7 +247,7 @@ namespace ClawVendingMachine
         {
             // The ratio is height over width, so a value of 2.0 or more (for example 2340/1080 ≈
             // 2.17) is a tall phone and the canvases match width; shorter screens match height.
-            var cameraAspectRatio = (float)Screen.height/(float)Screen.width;
+            var cameraAspectRatio = (float)Screen.height/Screen.width;
 
             if (cameraAspectRatio >= 2.0f)
             {
@@ -277,12 +277,10 @@ namespace ClawVendingMachine
                 GameController.instance.UpdateXP((int)xp);
             }
 
-            DevToDev.CustomEventParams customeventparams1 = new DevToDev.CustomEventParams();
-            customeventparams1.AddParam("Level", Level);
+            DevToDev.CustomEventParams eventParams = new DevToDev.CustomEventParams();
+            eventParams.AddParam("Level", Level);
 
-            var eventString = "$Claw_vending_gnome";
-
-            DevToDev.Analytics.CustomEvent(eventString, customeventparams1);
+            DevToDev.Analytics.CustomEvent("$Claw_vending_gnome", eventParams);
 
             GameController.instance.factory.CreateGnome(Level, FrameIndex);
 

@@ -53,14 +53,14 @@ namespace FX
 
                 if (!Inited)
                 {
-                    QuadTransitionFX obj = Instantiate(FXPrefab).GetComponent<QuadTransitionFX>();
+                    QuadTransitionFX quad = Instantiate(FXPrefab).GetComponent<QuadTransitionFX>();
                     // Scale is drawn from scale ± scaleVariation, e.g. 10 ± 2 gives 8 to 12.
                     // Rotation is drawn from 0 to 180.
-                    obj.Init(pos, Random.Range(scale - scaleVariation,
+                    quad.Init(pos, Random.Range(scale - scaleVariation,
                         scale + scaleVariation), Random.value * 180f);
-                    obj.SetDurations(fadeInDuration, fadeOffsetDuration, fadeOutDuration, fadeTransitionDuration);
-                    quadList.Add(obj);
-                    obj.transform.SetParent(this.transform);
+                    quad.SetDurations(fadeInDuration, fadeOffsetDuration, fadeOutDuration, fadeTransitionDuration);
+                    quadList.Add(quad);
+                    quad.transform.SetParent(this.transform);
                 }
                 else
                 {
@@ -71,7 +71,7 @@ namespace FX
                 }
             }
             // Update keeps running until the longest quad lifetime has passed.
-            duration = quadList.Max(x => x.LifeTime1);
+            duration = quadList.Max(x => x.LifeTime);
             _timeCounter = 0;
             Inited = true;
         }
@@ -91,7 +91,7 @@ namespace FX
                     quadList[i].UpdateThis();
                     // Each quad is hidden once its own lifetime passes. It still gets UpdateThis
                     // until the longest lifetime ends.
-                    if (_timeCounter > quadList[i].LifeTime1)
+                    if (_timeCounter > quadList[i].LifeTime)
                         quadList[i].gameObject.SetActive(false);
                 }
             }

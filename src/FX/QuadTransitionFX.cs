@@ -16,7 +16,7 @@ namespace FX
         private float _time;
         private SpriteRenderer _renderer;
 
-        public float LifeTime1
+        public float LifeTime
         {
             get { return _fadeOffset + _fadeIn + _fadeTransition + _fadeOut; }
         }

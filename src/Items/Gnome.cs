@@ -191,39 +191,38 @@ namespace Items
             SoundManager.Instance.PlaySingle(coinSound, 0.25f);
             
             coinText.text =
-                GameController.GetCoinsText(gainAmount * (decimal) GameController.instance.coinXer *
-                                            (decimal) DataManager.instance.userData.coinXer);
+                GameController.GetCoinsText(gainAmount * GameController.instance.coinXer *
+                                            DataManager.instance.userData.coinXer);
             coinText.gameObject.SetActive(true);
             SetCoinsPositoion(coinText.rectTransform);
 
-            float coinXer = 1;
             float cameraSize = GameController.instance.mainCamera.orthographicSize;
             float startSize = GameController.instance.cameraStartSize;
             // The label scales against zoom. With a start size of 10 and the camera at 12, the
             // factor is 10/10 = 1. Zooming out shrinks it, but never below 0.8. A camera size of
             // exactly 2 divides by zero.
-            coinXer = startSize / (cameraSize - 2);
-            if (coinXer < 0.8f)
+            float labelScale = startSize / (cameraSize - 2);
+            if (labelScale < 0.8f)
             {
-                coinXer = 0.8f;
+                labelScale = 0.8f;
             }
             
             SetCoinColor();
-            coinImage.rectTransform.anchoredPosition = Vector2.right * -158 * coinXer;
-            coinText.rectTransform.sizeDelta = new Vector2(coinTextWidth * coinXer, coinTextHeight * coinXer);
-            coinText.transform.localScale = Vector3.one * (coinXer * 1f);
+            coinImage.rectTransform.anchoredPosition = Vector2.right * -158 * labelScale;
+            coinText.rectTransform.sizeDelta = new Vector2(coinTextWidth * labelScale, coinTextHeight * labelScale);
+            coinText.transform.localScale = Vector3.one * labelScale;
             // A zero-length fade restores full alpha first, because a reused label may still be
             // faded out from the last payout.
             coinText.DOFade(1f, 0f);
             coinText.DOFade(0f, 0.3f).SetDelay(0.65f);
             coinImage.DOFade(1f, 0f);
             coinImage.DOFade(0f, 0.3f).SetDelay(0.65f);
-            coinText.rectTransform.DOAnchorPosY(180 * coinXer, 1.3f).SetRelative().SetEase(Ease.OutQuart)
+            coinText.rectTransform.DOAnchorPosY(180 * labelScale, 1.3f).SetRelative().SetEase(Ease.OutQuart)
                 .OnComplete(() => { coinText.gameObject.SetActive(false); });
             // Credits the same product shown in the label: base gain times the game multiplier
             // times the user multiplier.
-            DataManager.instance.userData.coinsCount += gainAmount * (decimal) GameController.instance.coinXer *
-                                                        (decimal) DataManager.instance.userData.coinXer;
+            DataManager.instance.userData.coinsCount += gainAmount * GameController.instance.coinXer *
+                                                        DataManager.instance.userData.coinXer;
             GameController.instance.UpdateCoinsText();
             GameController.instance.CheckToShowShop();
         }
@@ -316,17 +315,17 @@ namespace Items
             CheckToCreateCamera();
             if (DataManager.instance.userData.unlockLevel >= 5)
             {
-                bool ok = true;
+                bool canGiveGift = true;
                 foreach (Gnome gnome in GameController.instance.GnomesOnBoard)
                 {
                     if (gnome.level < DataManager.instance.userData.unlockLevel - 1 && GiftLevel >= level && !gnome.Equals(this))
                     {
-                        ok = false;
+                        canGiveGift = false;
                         break;
                     }
                 }
                 
-                if (ok) 
+                if (canGiveGift) 
                 {
                     GiftLevel = level;
                     GameController.instance.giftGenerator.GenerateGift(true);
@@ -425,8 +424,7 @@ namespace Items
         {
             if (UpgradeLevel > 1)
             {
-                string skinName = _spineAnimation.initialSkinName;
-                skinName += "H" + (UpgradeLevel - 1);
+                string skinName = _spineAnimation.initialSkinName + "H" + (UpgradeLevel - 1);
                 if(_spineAnimation.skeleton.data.FindSkin(skinName) != null)
                     _spineAnimation.skeleton.SetSkin(skinName);
             }     
@@ -547,8 +545,7 @@ namespace Items
 
             _isMouseDownCalled = true;
             _selectTime = DateTime.Now;
-            var point = (Vector3) position;
-            _deltaPosition = GameController.instance.mainCamera.ScreenToWorldPoint(point);
+            _deltaPosition = GameController.instance.mainCamera.ScreenToWorldPoint(position);
             _deltaPosition -= transform.position;
         }
 
@@ -562,8 +559,7 @@ namespace Items
             if (_isSelected == false)
                 SelectGnome();
 
-            var point = (Vector3) position;
-            var worldPoint = GameController.instance.mainCamera.ScreenToWorldPoint(point);
+            var worldPoint = GameController.instance.mainCamera.ScreenToWorldPoint(position);
             // z = -10 keeps the dragged miner in front of the board.
             transform.position = new Vector3(worldPoint.x - _deltaPosition.x, worldPoint.y - _deltaPosition.y, -10);
         }
@@ -626,19 +622,19 @@ namespace Items
                         GameController.instance.ShowTapToMergeOffer();
                     }
                     List<Gnome> gnomes = GameController.instance.GnomesOnBoard;
-                    bool ok = false;
+                    bool isMerged = false;
                     foreach (Gnome gnome in gnomes)
                     {
                         if (gnome.level == level && !gnome.Equals(this))
                         {
                             enteredFrame = gnome.frame;
                             CheckToMerge();
-                            ok = true;
+                            isMerged = true;
                             break;
                         }
                     }
                     
-                    if (!ok)
+                    if (!isMerged)
                     {
                         SetFrame(frame);
                     }

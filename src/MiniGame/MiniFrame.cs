@@ -7,9 +7,9 @@ namespace MiniGame
 		private SpriteRenderer _renderer;
 		public MiniGnome Gnome { get; set; }
 
-		public void SetGnome(MiniGnome gnomik)
+		public void SetGnome(MiniGnome gnome)
 		{
-			Gnome = gnomik;
+			Gnome = gnome;
 			Gnome.SetFrame(this);
 		}
 

@@ -13,9 +13,9 @@ namespace MiniGame
 	    {
 		    get
 			{
-				foreach (var variable in MiniFrames)
+				foreach (var frame in MiniFrames)
 				{
-					if (variable.Gnome != null)
+					if (frame.Gnome != null)
 					{
 						return false;
 					}

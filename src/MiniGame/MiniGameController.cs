@@ -126,16 +126,16 @@ namespace MiniGame
 	            _isLocker = true;
                 BackgroundLockerImage.gameObject.SetActive(true);
                 BackgroundLockerImage.transform.SetAsLastSibling();
-                Sequence sequence2 = DOTween.Sequence();
+                Sequence fadeSequence = DOTween.Sequence();
 
                 BackgroundLockerImage.color = Color.black;
                 
                 
-                sequence2.Insert(0, BackgroundLockerImage.DOColor(BgColorWhiteColor, 0.1f));
-                sequence2.Play();
+                fadeSequence.Insert(0, BackgroundLockerImage.DOColor(BgColorWhiteColor, 0.1f));
+                fadeSequence.Play();
                 
               
-                sequence2.onComplete += () =>
+                fadeSequence.onComplete += () =>
                 {
 	                BackgroundLockerImage.gameObject.SetActive(false);
 
@@ -158,12 +158,12 @@ namespace MiniGame
         {
 	        MiniGameStartTime = DateTime.Now;
 	        
-	        var par = new LocationEventParams();
+	        var progressionParams = new LocationEventParams();
 	        if (GameLevel > 1)
 	        {
-		        par.SetSource($"Level {GameLevel}");
+		        progressionParams.SetSource($"Level {GameLevel}");
 	        }
-	        Analytics.StartProgressionEvent($"Level {GameLevel}", par);
+	        Analytics.StartProgressionEvent($"Level {GameLevel}", progressionParams);
 	        
 	        PlayerPrefs.SetInt("ShowOutOfEnergy", 0);
 	        
@@ -186,13 +186,12 @@ namespace MiniGame
 
 			if (upgradeLevel > 1)
 			{
-				var name = Hummer.initialSkinName;
 				// Upgrade skins are named level + "H" + (upgrade - 1), e.g. level 3 at upgrade 2
 				// is "3H1"; it is only applied if the skin exists.
-				name += "H" + (upgradeLevel - 1);
-				if (Hummer.Skeleton.data.FindSkin(name) != null)
+				var skinName = Hummer.initialSkinName + "H" + (upgradeLevel - 1);
+				if (Hummer.Skeleton.data.FindSkin(skinName) != null)
 				{
-					Hummer.Skeleton.SetSkin(name);
+					Hummer.Skeleton.SetSkin(skinName);
 				}
 			}
 
@@ -225,7 +224,7 @@ namespace MiniGame
 
         public void CanvasResCalc()
         {
-	        var ratio = (float) UnityEngine.Screen.height / (float) UnityEngine.Screen.width;
+	        var ratio = (float) UnityEngine.Screen.height / UnityEngine.Screen.width;
 	        // Screens at least twice as tall as they are wide match width; others match height.
 	        if (ratio >= 2f)
 	        {
@@ -255,25 +254,25 @@ namespace MiniGame
         public void LoadMain()
         {
 
-	        var par = new CustomEventParams();
-	        par.AddParam("Mini_game_time", (int) (DateTime.Now.Subtract(MiniGameStartTime).TotalSeconds));
-	        Analytics.CustomEvent("$Mini_game_ended", par);
+	        var eventParams = new CustomEventParams();
+	        eventParams.AddParam("Mini_game_time", (int) (DateTime.Now.Subtract(MiniGameStartTime).TotalSeconds));
+	        Analytics.CustomEvent("$Mini_game_ended", eventParams);
 
 	        
 	        PopupManager.Instance.PopupBlocker.SetActive(false);
 	        PopupManager.Instance.TouchBlocker.gameObject.SetActive(false);
 	        BackgroundLockerImage.gameObject.SetActive(true);
 	        BackgroundLockerImage.transform.SetAsLastSibling();
-	        Sequence sequence2 = DOTween.Sequence();
+	        Sequence fadeSequence = DOTween.Sequence();
 	        
 	        BackgroundLockerImage.color = BgColorWhiteColor;
 	        
 	        
-	        sequence2.Insert(0, BackgroundLockerImage.DOColor(Color.black, 0.4f));
-	        sequence2.Play();
+	        fadeSequence.Insert(0, BackgroundLockerImage.DOColor(Color.black, 0.4f));
+	        fadeSequence.Play();
 	        
 	        
-	        sequence2.onComplete += () =>
+	        fadeSequence.onComplete += () =>
 	        {
 		        // Every tween is killed before the scene changes, so none keeps running against
 		        // destroyed objects.
@@ -335,18 +334,17 @@ namespace MiniGame
 		        return result;
 	        }
 
-	        result = Instantiate(PlusTimePrefab, UiCanvas.transform);
-	        return result;
+	        return Instantiate(PlusTimePrefab, UiCanvas.transform);
         }
 
         public void OpenPopup(Popup popup, bool forceOpen = false)
         {
-	        if (popup.isShowing == true)
+	        if (popup.isShowing)
 	        {
 		        return;
 	        }
 	        // A popup that is still hiding is reopened once its hide finishes.
-	        if (popup.isHiding == true)
+	        if (popup.isHiding)
 	        {
 		        popup.onHide += () =>
 		        {
@@ -388,11 +386,11 @@ namespace MiniGame
 
         public void ClosePopup(Popup popup)
         {
-	        if (popup.isHiding == true)
+	        if (popup.isHiding)
 	        {
 		        return;
 	        }
-	        if (popup.isShowing == true)
+	        if (popup.isShowing)
 	        {
 		        // A popup that is still showing is closed once its show finishes.
 		        popup.onShow += () =>

@@ -269,12 +269,11 @@ namespace MiniGame
         void SetSkinByUpgradeLevel(GnomeAnimationInfo info)
         {
             // The dictionary indexer throws if this level id has no entry.
-            int femaleUpgradeLevel = DataManager.instance.userData.gnomeUpgradeByLevel[info.LevelId.ToString()];
+            int upgradeLevel = DataManager.instance.userData.gnomeUpgradeByLevel[info.LevelId.ToString()];
 
-            if (femaleUpgradeLevel > 1)
+            if (upgradeLevel > 1)
             {
-                string skinName = info.AnimationName;
-                skinName += "H" + (femaleUpgradeLevel - 1);
+                string skinName = info.AnimationName + "H" + (upgradeLevel - 1);
 
                 if (SpineAnimation.Skeleton.Data.FindSkin(skinName) != null)
                 {
@@ -501,11 +500,11 @@ namespace MiniGame
             if (Frame == null) return;
             // Viewport coordinates 0..1 become canvas anchors around the centre; e.g. x 0.75 on a
             // 1080-wide canvas gives 810 - 540 = 270.
-            Vector3 TempScreenPos = MiniGameController.Instance.MainCamera.WorldToViewportPoint(new Vector2(transform.position.x, transform.position.y + 1));
+            Vector3 viewportPosition = MiniGameController.Instance.MainCamera.WorldToViewportPoint(new Vector2(transform.position.x, transform.position.y + 1));
             Vector2 sizeDelta = MiniGameController.Instance.UiCanvas.GetComponent<RectTransform>().sizeDelta;
             Vector2 offs = new Vector2(sizeDelta.x / 2, sizeDelta.y / 2);
 
-            rt.anchoredPosition = new Vector2(TempScreenPos.x * sizeDelta.x, TempScreenPos.y * sizeDelta.y) - offs;
+            rt.anchoredPosition = new Vector2(viewportPosition.x * sizeDelta.x, viewportPosition.y * sizeDelta.y) - offs;
         }
 
         private void PlayUpAnimation()
@@ -548,9 +547,7 @@ namespace MiniGame
 
         private void PlayHitHelmetAnimation()
         {
-            string animName = "HIThelmet";
-           
-            SpineAnimation.AnimationState.SetAnimation(0, animName, false);
+            SpineAnimation.AnimationState.SetAnimation(0, "HIThelmet", false);
         }
 
         private void PlaySteallAnimation()
