@@ -163,13 +163,13 @@ namespace Manager
         }
         public GameObject FxPlayAnimtaion(string fxName,Vector3 position,int sortOrder = -1)
         {
-            GameObject ga = GameController.instance.FxController.GetPrefab(fxName, true);
-            ga.transform.position = position;
-            var pr = ga.GetComponent<ParticleSystem>();
-            pr.Play();
+            GameObject fx = GameController.instance.FxController.GetPrefab(fxName, true);
+            fx.transform.position = position;
+            var particles = fx.GetComponent<ParticleSystem>();
+            particles.Play();
             if(sortOrder != -1)
-                pr.GetComponent<Renderer>().sortingOrder = sortOrder + 1;
-            return ga;
+                particles.GetComponent<Renderer>().sortingOrder = sortOrder + 1;
+            return fx;
         }
         
         public void PlayBarrelTapAnimation()

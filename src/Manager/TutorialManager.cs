@@ -922,18 +922,18 @@ namespace Manager
             }
             float duration = 0f;
 
-            Sequence seg = DOTween.Sequence();
+            Sequence sequence = DOTween.Sequence();
             if (open)
             {
                 duration = 0.4f;
                 // Starts from white so the fade to black is visible.
                 this.backgroundLockerImage.color = this.bgColorWhiteColor;
 
-                seg.Insert(0f, this.backgroundLockerImage.DOColor(this.bgColorBlackColor, duration));
-                seg.Play();
+                sequence.Insert(0f, this.backgroundLockerImage.DOColor(this.bgColorBlackColor, duration));
+                sequence.Play();
 
-                seg.onKill = SetBgColorBlack;
-                seg.onComplete = () =>
+                sequence.onKill = SetBgColorBlack;
+                sequence.onComplete = () =>
                 {
                     ShowCallback();
                 };
@@ -949,10 +949,10 @@ namespace Manager
 
                 this.backgroundLockerImage.color = this.bgColorBlackColor;
 
-                seg.Insert(0f, this.backgroundLockerImage.DOColor(this.bgColorWhiteColor, duration));
-                seg.Play();
+                sequence.Insert(0f, this.backgroundLockerImage.DOColor(this.bgColorWhiteColor, duration));
+                sequence.Play();
 
-                seg.onComplete = () =>
+                sequence.onComplete = () =>
                 {
                     HideCallback();
                 };
