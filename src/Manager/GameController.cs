@@ -1377,22 +1377,15 @@ namespace Manager
             // After more than two minutes the earnings go through the welcome popup instead of
             // straight into coinsCount. If that popup cannot be shown (tutorial still running,
             // another popup open, or a tutorial pending) the amount goes straight into coinsCount.
-            if (timeSpanInSeconds > 120)
+            if (timeSpanInSeconds > 120 && this.tutorialManager.index > 4 && !this.welcomePopup.gameObject.activeSelf && !this.doubledPopup.gameObject.activeSelf && !this._showMiniGameTutorial && !this._showGnomeUpgradeTutorial)
             {
-                if (this.tutorialManager.index > 4 && !this.welcomePopup.gameObject.activeSelf && !this.doubledPopup.gameObject.activeSelf && !this._showMiniGameTutorial && !this._showGnomeUpgradeTutorial)
+                if (noAdsPopup.gameObject.activeSelf)
                 {
-                    if (noAdsPopup.gameObject.activeSelf)
-                    {
-                        ClosePopup(noAdsPopup);
-                    }
+                    ClosePopup(noAdsPopup);
+                }
 
-                    this.AbTestingManager.Load();
-                    this.ShowWelcomePopup(offlineEarnedAmount);
-                }
-                else
-                {
-                    DataManager.instance.userData.coinsCount += offlineEarnedAmount;
-                }
+                this.AbTestingManager.Load();
+                this.ShowWelcomePopup(offlineEarnedAmount);
             }
             else
             {
